@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds no behaviour; adding it to an object has no effect.
+/// </summary>
+public class PlayerAudioOnCollision : MonoBehaviour {
+}
