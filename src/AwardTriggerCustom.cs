@@ -24,6 +24,7 @@ public class AwardTriggerCustom : MonoBehaviour
 		// The last instance to start sets the shared state, so several in a scene overwrite each
 		// other.
 		awardState = aState;
+		ChoosenPath = Award22States.NONE;
 	}
 	
 	void OnTriggerEnter(Collider other)
@@ -42,7 +43,7 @@ public class AwardTriggerCustom : MonoBehaviour
 			
 			// Only the first path entered counts while ChoosenPath stays NONE.
 			if (Application.loadedLevel == 23 && ChoosenPath == Award22States.NONE)
-				ChoosenPath = awardState;
+				ChoosenPath = aState;
 			
 		}
 	}

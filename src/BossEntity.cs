@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using ICSharpCode.SharpZipLib.Zip;
-using PathologicalGames;
 
 
 public class BossEntity : MonoBehaviour

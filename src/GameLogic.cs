@@ -29,6 +29,7 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
         PopupMenu,
         NextLevel,
         Loading,
+        FinishLine,
     }
     [SerializeField]
     public List<DeathAnimation> DeathAnimations;
@@ -169,7 +170,7 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
             return true;
         }
         if ( null != MenuSystemHandler.Singleton && 
-            MenuSystemHandler.Singleton.State == MenuSystemHandler.States.ACTIVE )
+            MenuSystemHandler.Singleton.State == MenuSystemEvent.MenuStates.NONE )
         {
             return true;
         }
@@ -450,7 +451,7 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
         }
 
         if ( null != MenuSystemHandler.Singleton &&
-            MenuSystemHandler.Singleton.State == MenuSystemHandler.States.ACTIVE )
+            MenuSystemHandler.Singleton.State == MenuSystemEvent.MenuStates.NONE )
         {
             if ( OuyaInputManager.GetButtonDown( "LB", OuyaPlayer.player1 ) )
             {
@@ -492,7 +493,7 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
                 // RestoreLastCheckpoint or the menu events are what move the game out of this
                 // state.
                 if ( GameState == GameStates.PopupMenu && null != MenuSystemHandler.Singleton && 
-                    MenuSystemHandler.Singleton.State == MenuSystemHandler.States.ACTIVE )
+                    MenuSystemHandler.Singleton.State == MenuSystemEvent.MenuStates.NONE )
                 {
                     // This reads the global CoinScore key, the same one GetCoinScore uses, not a
                     // per-level count.
@@ -612,7 +613,7 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
 
     void Update( )
     {
-        if ( DebugOn || ( null != MenuSystemHandler.Singleton && MenuSystemHandler.Singleton.State == MenuSystemHandler.States.ACTIVE ) )
+        if ( DebugOn || ( null != MenuSystemHandler.Singleton && MenuSystemHandler.Singleton.State == MenuSystemEvent.MenuStates.NONE ) )
         {
             if ( EnableJoyStick == true )
             {
@@ -771,7 +772,7 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
                 case GameStates.Play:
                     if ( playerEntity.GetPlayerState().Equals( PlayerEntity.PlayerState.alive ) &&
                         null != MenuSystemHandler.Singleton &&
-                        MenuSystemHandler.Singleton.State == MenuSystemHandler.States.ACTIVE )
+                        MenuSystemHandler.Singleton.State == MenuSystemEvent.MenuStates.NONE )
                     {
                         m_gameState = GameStates.PopupMenu;
                         MenuSystemEvent.menuEvent( MenuSystemEvent.MenuStates.PAUSE );
@@ -966,13 +967,13 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
 
     void SaveScore()
     {
-        // A stored 0 counts as no record yet. Afterwards only a lower score replaces the stored
-        // one, so this keeps the lowest score, unlike the lowest-time rule in SaveElapsed.
+        // A stored 0 counts as no record yet. Afterwards only a higher score replaces the stored
+        // one, so this keeps the best score, as SaveElapsed keeps the best time.
         if ( Scores == 0 )
         {
             Scores = GetScore();
         }
-        else if ( Scores > GetScore() )
+        else if ( Scores < GetScore() )
         {
             Scores = GetScore();
         }
@@ -1481,6 +1482,8 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
     {
         LevelEvent.removeEventListener( HandleLevelEvent );
         OuyaInputManager.OuyaButtonEvent.removeButtonEventListener( HandleButtonEvents);
+        OuyaSDK.unregisterPauseListener( this );
+        OuyaSDK.unregisterResumeListener( this );
         // Listeners are removed on destroy so static events do not call into this destroyed object
         // after a level change.
         OuyaInputManager.initKeyStates();

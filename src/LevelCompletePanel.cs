@@ -96,7 +96,7 @@ public class LevelCompletePanel : MonoBehaviour {
 			
 			TimeSpan span = TimeSpan.FromSeconds(m_Time);
 			// The time is formatted as H:mm:ss, for example 125 seconds gives 0:02:05.
-			TimeAmount.text = String.Format("{0:H:mm:ss}", span);
+			TimeAmount.text = String.Format("{0:h\\:mm\\:ss}", span);
 	
 			//calculate stars
 			//grey stars are sprites under Star1Background, Star2Background, Star3Background, Star4Background

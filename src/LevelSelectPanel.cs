@@ -167,7 +167,7 @@ public class LevelSelectPanel : BasePanel {
 			BestScore.text = PlayerPrefs.GetInt(KeyScore).ToString();
 			if(PlayerPrefs.HasKey(KeyTime)) {
 				TimeSpan span = TimeSpan.FromSeconds(PlayerPrefs.GetInt(KeyTime));
-				BestTime.text = String.Format("{0:H:mm:ss}", span);
+				BestTime.text = String.Format("{0:h\\:mm\\:ss}", span);
 			} else {
 				BestTime.text = "00:00:00";
 			}
@@ -244,7 +244,7 @@ public class LevelSelectPanel : BasePanel {
 				
 				
 				//streamlined.
-				Transform trans = le.Button.transform.GetNameInChildren("LockIcon");
+				Transform trans = TransformUtil.GetNameInChildren(le.Button.transform, "LockIcon");
 				if(null != trans) {
 					if(le.Locked) {
 						 trans.gameObject.active = true;

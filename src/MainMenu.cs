@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using OuyaSDK;
+using static OuyaSDK;
 using UnityEngine;
 
 [Serializable]

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using OuyaSDK;
+using static OuyaSDK;
 using System;
 using UnityEngine;
 
@@ -71,6 +71,7 @@ public class MenuSystemHandler : MonoBehaviour
 
 		//setup ouya input devices
 		string deviceType = GetDeviceType();
+		PlayerPrefs.SetString("device_type", deviceType);
 		// OUYA and Android use the SDK's device list as is. Elsewhere the list is built from
 		// Unity's joystick names, and joystick 0 becomes player 1.
 		if(deviceType == DEVICE_OUYA || deviceType == DEVICE_ANDROID)

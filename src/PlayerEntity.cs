@@ -475,10 +475,10 @@ public class PlayerEntity : MonoBehaviour
         {
             // Checked after SetPlayerState, so the count reached at this death is what is
             // compared.
-            if (GameLogic.Singleton.GetDeathCount() == 100)
+            if (GameLogic.Singleton.GetDeaths() == 100)
             {
                 AwardEvent.awardEvent(8);
-                AwardEvent.awardEventWait(11, 1f);
+                StartCoroutine(AwardEvent.awardEventWait(11, 1f));
             }
 
             // Hides the core and blob, then plays the death prefab on the core for 3 seconds.

@@ -22,7 +22,7 @@ public class PlayerMatter : MonoBehaviour
         ACID = 5
     };
 
-    Dictionary<MatterState, bool> matterDictionary = new Dictionary<MatterState, bool>();
+    Dictionary<MatterState, bool> matterDictionary = new Dictionary<MatterState, bool>{ { MatterState.inhibited, false } };
     public AudioClip ImpactSound;
     public AudioClip BumpedSFX;
     public GameObject InfluenceCollider;
@@ -381,7 +381,7 @@ public class PlayerMatter : MonoBehaviour
                     // Smaller blobs get a larger push: the factor is max size minus current size
                     // plus one, e.g. max 3, size 1 gives 3x.
                     float sizeRatio = playEnt.GetMaxSize() - GetSize();
-                    rigidbody.AddForce(new Vector3(0, (theGravity.Layer==Gravity.GravityLayer.Up ? 1 : -1) * theGravity.Amount * (sizeRatio+1) * 25, 0),ForceMode.Acceleration);
+                    rigidbody.AddForce(new Vector3(0, (theGravity.Layer==Gravity.GravityLayer.Positive ? 1 : -1) * theGravity.Amount * (sizeRatio+1) * 25, 0),ForceMode.Acceleration);
                 }
                 else
                 {
@@ -469,7 +469,7 @@ public class PlayerMatter : MonoBehaviour
                     // the last one, so going back through an earlier checkpoint does not add
                     // coins.
                     if(checkpointId>currentId){
-                        if(GameLogic.Singleton.CollectableFound){
+                        if(GameLogic.Singleton.CollectableFound && !PlayerPrefs.HasKey(string.Format("Collectable_{0}",Application.loadedLevelName))){
                             string collectableKey = string.Format("Collectable_{0}",Application.loadedLevelName);
                             PlayerPrefs.SetInt(collectableKey,1);
                             GameLogic.Singleton.IncrementCoinScore();

@@ -52,6 +52,16 @@ public class PurchaseProduct : MonoBehaviour, OuyaSDK.IPauseListener, OuyaSDK.IR
 	
 	}
 	
+	void OnEnable()
+	{
+		m_productScreenUp = true;
+	}
+	
+	void OnDisable()
+	{
+		m_productScreenUp = false;
+	}
+	
 	/// <summary>
 	/// Every listener registered in Awake is removed here so the SDK does not call back into a
 	/// destroyed object.

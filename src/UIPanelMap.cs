@@ -1,5 +1,5 @@
 using System;
-using OuyaSDK;
+using static OuyaSDK;
 using UnityEngine;
 
 /// <summary>
