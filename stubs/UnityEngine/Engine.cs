@@ -16,20 +16,13 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
-        public static float fixedTime => (float)now;
-        public static float unscaledDeltaTime => 0.02f;
-        public static float smoothDeltaTime => deltaTime;
         public static float timeSinceLevelLoad => (float)(now - levelStart);
-        public static float realtimeSinceStartup => (float)Engine.clock.Elapsed.TotalSeconds;
         internal static void Reset() { now = levelStart = unscaled = 0; deltaTime = 0; fixedDeltaTime = 0.02f; timeScale = 1f; frameCount = 0; }
     }
 
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     public static class Application
@@ -37,19 +30,13 @@ namespace UnityEngine
         public static int loadedLevel { get; internal set; } = -1;
         public static string loadedLevelName { get; internal set; } = "";
         public static bool isLoadingLevel => Engine.loading || Engine.pendingLoad.HasValue;
-        public static int levelCount => Engine.scenes.Count;
         public static bool isEditor { get; set; }
-        public static bool isPlaying => true;
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = -1;
         public static bool QuitRequested { get; internal set; }
         public static string OpenedURL { get; internal set; }
         public static void Quit() => QuitRequested = true;
         public static void OpenURL(string url) => OpenedURL = url;
         public static void LoadLevel(int index) => Engine.RequestLoad(index, null);
-        public static void LoadLevel(string name) => LoadLevel(Engine.SceneIndex(name));
         public static AsyncOperation LoadLevelAsync(int index) { var op = new AsyncOperation(); Engine.RequestLoad(index, op); return op; }
-        public static AsyncOperation LoadLevelAsync(string name) => LoadLevelAsync(Engine.SceneIndex(name));
         internal static void Reset() { loadedLevel = -1; loadedLevelName = ""; QuitRequested = false; OpenedURL = null; isEditor = false; }
     }
 
@@ -75,12 +62,11 @@ namespace UnityEngine
             objects.Clear(); scenes.Clear(); destroys.Clear(); invokes.Clear(); pendingOps.Clear();
             building = 0; loading = inFrame = false; pendingLoad = null;
             Time.Reset(); Input.Reset(); Screen.Reset(); SystemInfo.Reset(); Application.Reset(); PlayerPrefs.Reset();
-            AudioListener.volume = 1f; AudioListener.pause = false; Gizmos.Reset(); GUILayout.Drawn.Clear(); Physics.Reset();
-            QualitySettings.Reset(); Random.seed = 1;
+            AudioListener.volume = 1f; Gizmos.Reset(); GUILayout.Drawn.Clear(); Physics.Reset();
+            QualitySettings.Reset(); Random.Reset();
         }
 
         public static void RegisterScene(int index, string name, Action build) => scenes[index] = (name, build);
-        internal static int SceneIndex(string name) => scenes.Where(s => s.Value.name == name).Select(s => s.Key).DefaultIfEmpty(-1).First();
 
         internal static void RequestLoad(int index, AsyncOperation op)
         {
@@ -141,7 +127,7 @@ namespace UnityEngine
                 bool want = live && m.enabled && m.Alive;
                 if (want && !m.onEnabled) { m.onEnabled = true; Call(m, "OnEnable"); }
                 else if (!want && m.onEnabled) { m.onEnabled = false; Call(m, "OnDisable"); }
-                if (!Live(m.go)) m.coroutines.Clear();
+                if (!Live(m.go)) StopAll(m);
             }
             else c.OnLive(live && (!(c is Behaviour b) || b.enabled));
         }
@@ -208,7 +194,7 @@ namespace UnityEngine
                 foreach (var m in behaviours) if (m.awoken && !m.dying) { m.dying = true; Call(m, "OnDestroy"); }
                 foreach (var x in tree)
                 {
-                    foreach (var c in x.comps) { if (!(c is MonoBehaviour)) c.OnLive(false); c.destroyed = true; (c as MonoBehaviour)?.coroutines.Clear(); }
+                    foreach (var c in x.comps) { if (c is MonoBehaviour m) StopAll(m); else c.OnLive(false); c.destroyed = true; }
                     x.destroyed = true; objects.Remove(x);
                 }
                 g.transform.parentRaw?.children.Remove(g.transform);
@@ -222,7 +208,7 @@ namespace UnityEngine
                 {
                     if (m.onEnabled) { m.onEnabled = false; Call(m, "OnDisable"); }
                     if (m.awoken) Call(m, "OnDestroy");
-                    m.coroutines.Clear();
+                    StopAll(m);
                 }
                 else c.OnLive(false);
                 c.destroyed = true; c.go?.comps.Remove(c);
@@ -233,8 +219,8 @@ namespace UnityEngine
         // ---- coroutines and invokes ----
         internal static Coroutine StartRoutine(MonoBehaviour m, IEnumerator e, string method)
         {
-            if (e == null) return null;
             if (!Live(m.go)) { Debug.LogError("Coroutine couldn't be started because the game object '" + m.name + "' is inactive!"); return null; }
+            if (e == null) return null;
             var co = new Coroutine { owner = m, method = method };
             co.stack.Push(e);
             m.coroutines.Add(co);
@@ -242,6 +228,7 @@ namespace UnityEngine
             return co;
         }
         internal static void StopRoutine(Coroutine co) { co.done = true; co.owner?.coroutines.Remove(co); }
+        static void StopAll(MonoBehaviour m) { foreach (var co in m.coroutines.ToList()) StopRoutine(co); }
         static void Advance(Coroutine co)
         {
             co.lastFrame = Time.frameCount; co.waitFor = null; co.resumeAt = 0;
@@ -279,8 +266,6 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour m, string name, float delay, float rate) =>
             invokes.Add(new Inv { m = m, name = name, next = Time.now + delay, rate = rate });
-        internal static void CancelInvoke(MonoBehaviour m, string name) => invokes.RemoveAll(i => i.m == (object)m && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour m, string name) => invokes.Any(i => i.m == (object)m && (name == null || i.name == name));
 
         // ---- the frame ----
         public static void Step(int frames = 1) { for (int i = 0; i < frames; i++) Frame(); }
@@ -342,7 +327,6 @@ namespace UnityEngine
                     if (due.Count == 0) break;
                     foreach (var d in due) { destroys.Remove(d); DestroyNow(d.obj); }
                 }
-                Input.EndFrame();
             }
             finally { inFrame = false; }
             if (pendingLoad.HasValue) Load(pendingLoad.Value);
@@ -358,13 +342,12 @@ namespace UnityEngine
         public static void TriggerStay(Collider a, Collider b) => Contact("OnTriggerStay", a, b, false);
         public static void TriggerExit(Collider a, Collider b) => Contact("OnTriggerExit", a, b, false);
         public static void CollisionEnter(Collider a, Collider b) => Contact("OnCollisionEnter", a, b, true);
-        public static void CollisionStay(Collider a, Collider b) => Contact("OnCollisionStay", a, b, true);
         public static void CollisionExit(Collider a, Collider b) => Contact("OnCollisionExit", a, b, true);
         static bool Touchable(Collider c) => c && c.enabled && Live(c.go);
         static void Contact(string msg, Collider a, Collider b, bool collision)
         {
             if (!Touchable(a) || !Touchable(b)) return;
-            object ab = collision ? (object)Collision.Make(a, b) : b, ba = collision ? (object)Collision.Make(b, a) : a;
+            object ab = collision ? new Collision { collider = b } : (object)b, ba = collision ? new Collision { collider = a } : (object)a;
             Send(a, msg, ab); Send(b, msg, ba);
         }
         static void Send(Collider self, string msg, object arg)

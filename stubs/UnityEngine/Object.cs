@@ -1,4 +1,4 @@
-// Stand-in for Unity's Object, GameObject, Component, Behaviour, attributes (not Unity): null rules, Instantiate, Destroy, messages.
+// Stand-in for Unity's Object, GameObject, Component, Behaviour, MonoBehaviour (not Unity): null rules, Instantiate, Destroy, messages.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,8 +19,8 @@ namespace UnityEngine
         [NonSerialized] int id = ++nextId;
         [NonSerialized] string _name = "";
         public virtual string name { get => _name; set => _name = value; }
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
+        // A destroyed object (or a component of a destroyed object) equals null and is false.
         internal virtual bool Alive => !destroyed;
         static bool IsNull(Object o) => ReferenceEquals(o, null) || !o.Alive;
         public static implicit operator bool(Object o) => !IsNull(o);
@@ -40,46 +40,41 @@ namespace UnityEngine
             var go = target as GameObject ?? (target as Component)?.gameObject;
             if (go) go.transform.root.gameObject.keep = true;
         }
-        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) =>
-            Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.ToArray())
-                .Where(c => c.Alive && type.IsInstanceOfType(c)).Cast<Object>().ToArray();
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
+        public static Object FindObjectOfType(Type type) =>
+            Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.ToArray()).FirstOrDefault(c => c.Alive && type.IsInstanceOfType(c));
 
+        // Clones the whole GameObject hierarchy of `original`; references into it are remapped into the clone.
         static Object Clone(Object original, Vector3? pos, Quaternion? rot)
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo is null)
             {
-                var o = (Object)original.MemberwiseClone();
+                var o = original is Material m ? new Material(m) : (Object)original.MemberwiseClone();
                 o.id = ++nextId; o.name = original.name + "(Clone)";
                 return o;
             }
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component, Component)>();
             var root = CloneTree(srcGo, map, pairs);
-            foreach (var (s, d) in pairs) CopyFields(s, d, map, 0);
+            foreach (var (s, d) in pairs) { CopyFields(s, d, map, 0); Fill(d, 0); }
             root.name = srcGo.name + "(Clone)";
             if (pos.HasValue) root.transform.position = pos.Value;
             if (rot.HasValue) root.transform.rotation = rot.Value;
             Engine.Refresh(root);
             return map[original];
         }
-
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var g = new GameObject(src.name, true) { tag = src.tag, layer = src.layer };
-            g.own = src.own;
+            var g = new GameObject(src.name, true) { tag = src.tag, layer = src.layer, own = src.own };
             map[src] = g;
-            foreach (var c in src.comps.ToArray())
+            foreach (var c in src.comps.Where(c => c.Alive).ToList())
             {
-                if (!c.Alive) continue;
                 var d = c is Transform ? g.transform : (Component)Activator.CreateInstance(c.GetType(), true);
                 if (!(c is Transform)) { d.go = g; g.comps.Add(d); }
                 map[c] = d; pairs.Add((c, d));
             }
-            foreach (var ch in src.transform.children.ToArray())
+            foreach (var ch in src.transform.children.ToList())
             {
                 var cg = CloneTree(ch.gameObject, map, pairs);
                 cg.transform.parentRaw = g.transform; g.transform.children.Add(cg.transform);
@@ -87,6 +82,7 @@ namespace UnityEngine
             return g;
         }
 
+        // Serialized fields: every field of the stand-ins' own types; public or [SerializeField] fields of the game's.
         static readonly Dictionary<Type, FieldInfo[]> fieldCache = new Dictionary<Type, FieldInfo[]>();
         static FieldInfo[] Fields(Type type)
         {
@@ -94,12 +90,9 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (var t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly || f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    bool engine = t.Assembly == typeof(Object).Assembly;
-                    if (!engine && !((f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType))) continue;
-                    list.Add(f);
-                }
+                    if (!f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && !typeof(Delegate).IsAssignableFrom(f.FieldType)
+                        && (t.Assembly == typeof(Object).Assembly || (f.IsPublic || f.IsDefined(typeof(SerializeField))) && Serializable(f.FieldType)))
+                        list.Add(f);
             return fieldCache[type] = list.ToArray();
         }
         static bool Serializable(Type t)
@@ -108,6 +101,21 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)
                 || (t.IsValueType || t.IsClass && !t.IsGenericType) && (t.Namespace == "UnityEngine" || t.IsDefined(typeof(SerializableAttribute), false));
+        }
+        // Unity's serializer never leaves a serialized array, list, string or [Serializable] class field of a script null.
+        internal static void Fill(object target, int depth)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(target.GetType()))
+            {
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly || f.GetValue(target) != null) continue;
+                var t = f.FieldType;
+                object v = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : t == typeof(string) ? ""
+                    : typeof(Object).IsAssignableFrom(t) || t.IsAbstract || t.GetConstructor(Type.EmptyTypes) == null ? null : Activator.CreateInstance(t);
+                if (v == null) continue;
+                f.SetValue(target, v);
+                if (!t.IsArray && t != typeof(string) && !(v is IList)) Fill(v, depth + 1);
+            }
         }
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth)
         {
@@ -142,6 +150,7 @@ namespace UnityEngine
     {
         [NonSerialized] internal GameObject go;
         internal override bool Alive => !destroyed && go is object && !go.destroyed;
+        internal virtual void OnLive(bool live) { }
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public override string name { get => go?.name; set { if (go is object) go.name = value; } }
@@ -150,25 +159,14 @@ namespace UnityEngine
         public Collider collider => GetComponent<Collider>();
         public Renderer renderer => GetComponent<Renderer>();
         public Animation animation => GetComponent<Animation>();
-        public AudioSource audio => GetComponent<AudioSource>();
-        public Camera camera => GetComponent<Camera>();
-        public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
-        public bool CompareTag(string t) => go.tag == t;
-        internal virtual void OnLive(bool live) { }
         public T GetComponent<T>() => go.GetComponent<T>();
         public Component GetComponent(Type t) => go.GetComponent(t);
-        public Component GetComponent(string t) => go.GetComponent(t);
         public T[] GetComponents<T>() => go.GetComponents<T>();
-        public Component[] GetComponents(Type t) => go.GetComponents(t);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public Component GetComponentInChildren(Type t) => go.GetComponentInChildren(t);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => go.GetComponentsInChildren(t, includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-        public void SendMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => go.SendMessage(m, v, o);
-        public void SendMessage(string m, SendMessageOptions o) => go.SendMessage(m, null, o);
-        public void SendMessageUpwards(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => go.SendMessageUpwards(m, v, o);
-        public void BroadcastMessage(string m, object v = null, SendMessageOptions o = SendMessageOptions.RequireReceiver) => go.BroadcastMessage(m, v, o);
+        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
+        public void SendMessage(string methodName, SendMessageOptions options) => go.SendMessage(methodName, null, options);
     }
 
     public class Behaviour : Component
@@ -183,8 +181,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner; internal string method;
@@ -197,30 +193,16 @@ namespace UnityEngine
     {
         [NonSerialized] internal bool awoken, onEnabled, started;
         [NonSerialized] internal List<Coroutine> coroutines = new List<Coroutine>();
-        public bool useGUILayout { get; set; } = true;
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartRoutine(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
+        public Coroutine StartCoroutine(string methodName)
         {
-            var m = Engine.FindMethod(GetType(), methodName, value != null ? 1 : 0) ?? Engine.FindMethod(GetType(), methodName, 0);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            if (!Engine.Live(go)) { Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!"); return null; }
-            var e = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-            return Engine.StartRoutine(this, e, methodName);
+            var m = Engine.FindMethod(GetType(), methodName, 0);
+            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType)) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            return Engine.StartRoutine(this, Engine.Live(go) ? (IEnumerator)m.Invoke(this, null) : null, methodName);
         }
+        // Stops the coroutines started by this name.
         public void StopCoroutine(string methodName) { foreach (var c in coroutines.Where(c => c.method == methodName).ToList()) Engine.StopRoutine(c); }
-        public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.Where(c => c.stack.Contains(routine)).ToList()) Engine.StopRoutine(c); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) Engine.StopRoutine(routine); }
-        public void StopAllCoroutines() { foreach (var c in coroutines.ToList()) Engine.StopRoutine(c); }
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
     }
 
     public sealed class GameObject : Object
@@ -230,15 +212,9 @@ namespace UnityEngine
         [NonSerialized] readonly Transform t;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, true) { Engine.Refresh(this); }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var c in components) Attach(c);
-            Engine.Refresh(this);
-        }
+        public GameObject(string name) : this(name, true) { }
         internal GameObject(string name, bool bare)
         {
             this.name = name;
@@ -252,90 +228,61 @@ namespace UnityEngine
         public Collider collider => GetComponent<Collider>();
         public Renderer renderer => GetComponent<Renderer>();
         public Animation animation => GetComponent<Animation>();
-        public AudioSource audio => GetComponent<AudioSource>();
-        public Camera camera => GetComponent<Camera>();
-        public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 
-        // Unity 3's `active`: the object's own flag.
-        public bool active { get => own; set => SetActive(value); }
-        public bool activeSelf => own;
+        // Unity 3's `active`: the object's own flag. It takes part only while it and its parents are active.
+        public bool active { get => own; set { if (own == value) return; own = value; Engine.Refresh(this); } }
         public bool activeInHierarchy => own && !destroyed && (t.parentRaw is null || t.parentRaw.gameObject.activeInHierarchy);
-        public void SetActive(bool value) { if (own == value) return; own = value; Engine.Refresh(this); }
         public void SetActiveRecursively(bool state)
         {
-            void Set(GameObject g) { g.own = state; foreach (var c in g.t.children.ToArray()) Set(c.gameObject); }
-            Set(this); Engine.Refresh(this);
+            foreach (var g in Tree(true).ToList()) g.own = state;
+            Engine.Refresh(this);
         }
-        public bool CompareTag(string tag) => this.tag == tag;
 
-        Component Attach(Type type)
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type type)
         {
             if (type == typeof(Transform)) return t;
             var c = (Component)Activator.CreateInstance(type, true);
-            c.go = this; comps.Add(c);
+            c.go = this; comps.Add(c); Fill(c, 0);
+            Engine.Sync(c);
             return c;
         }
-        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-        public Component AddComponent(Type type) { var c = Attach(type); Engine.Sync(c); return c; }
 
         IEnumerable<Component> Live => comps.Where(c => c.Alive);
         public T GetComponent<T>() => Live.OfType<T>().FirstOrDefault();
         public Component GetComponent(Type type) => Live.FirstOrDefault(type.IsInstanceOfType);
-        public Component GetComponent(string type) => Live.FirstOrDefault(c => c.GetType().Name == type);
         public T[] GetComponents<T>() => Live.OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => Live.Where(type.IsInstanceOfType).ToArray();
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
-            foreach (var c in t.children.ToArray()) foreach (var g in c.gameObject.Tree(includeInactive)) yield return g;
+            foreach (var c in t.children.ToList()) foreach (var g in c.gameObject.Tree(includeInactive)) yield return g;
         }
         public T GetComponentInChildren<T>() => Tree(false).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
-        public Component GetComponentInChildren(Type type) => Tree(false).SelectMany(g => g.GetComponents(type)).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
-        public T GetComponentInParent<T>()
-        {
-            for (var x = t; x != null; x = x.parentRaw) { var c = x.gameObject.activeInHierarchy ? x.gameObject.GetComponent<T>() : default; if (c != null) return c; }
-            return default;
-        }
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.Live.Where(type.IsInstanceOfType)).ToArray();
 
+        // Calls the named method (any visibility, no parameter or one taking the value) on every script of an active object.
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {
             if (!Engine.Deliver(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
         public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            for (var x = t; x != null; x = x.parentRaw) any |= Engine.Deliver(x.gameObject, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            foreach (var g in Tree(false).ToList()) any |= Engine.Deliver(g, methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
 
+        // By name, or by path ("a/b", "/root/b"), among active objects.
         public static GameObject Find(string name)
         {
-            var parts = name.Split('/');
-            bool rooted = name.StartsWith("/");
-            var segs = parts.Where(p => p.Length > 0).ToArray();
+            var segs = name.Split('/').Where(p => p.Length > 0).ToArray();
             if (segs.Length == 0) return null;
             foreach (var g in Engine.LiveObjects())
             {
                 if (g.name != segs[segs.Length - 1] || !g.activeInHierarchy) continue;
                 var x = g.t; int i = segs.Length - 1;
                 while (i > 0 && x.parentRaw != null && x.parentRaw.name == segs[i - 1]) { x = x.parentRaw; i--; }
-                if (i == 0 && (!rooted || x.parentRaw == null)) return g;
+                if (i == 0 && (!name.StartsWith("/") || x.parentRaw == null)) return g;
             }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 }

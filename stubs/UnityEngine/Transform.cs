@@ -1,6 +1,5 @@
 // Stand-in for Unity's Transform (not Unity): hierarchy, local/world position, rotation and scale.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -8,7 +7,7 @@ namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         [NonSerialized] internal Transform parentRaw;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
@@ -18,8 +17,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => lp; set => lp = value; }
         public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
-
         public Vector3 position
         {
             get => parentRaw == null ? lp : parentRaw.TransformPoint(lp);
@@ -32,50 +29,29 @@ namespace UnityEngine
         }
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentRaw == null ? ls : Vector3.Scale(parentRaw.lossyScale, ls);
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-        public Matrix4x4 localToWorldMatrix => parentRaw == null ? Matrix4x4.TRS(lp, lr, ls) : parentRaw.localToWorldMatrix * Matrix4x4.TRS(lp, lr, ls);
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        public Vector3 forward => rotation * Vector3.forward;
+        public Vector3 right => rotation * Vector3.right;
+        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {
             var v = lr * Vector3.Scale(ls, p) + lp;
             return parentRaw == null ? v : parentRaw.TransformPoint(v);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
-            var q = parentRaw == null ? p : parentRaw.InverseTransformPoint(p);
-            var v = Quaternion.Inverse(lr) * (q - lp);
+            var v = Quaternion.Inverse(lr) * ((parentRaw == null ? p : parentRaw.InverseTransformPoint(p)) - lp);
             return new Vector3(Div(v.x, ls.x), Div(v.y, ls.y), Div(v.z, ls.z));
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
 
-        public void Translate(Vector3 t, Space space = Space.Self) => position += space == Space.Self ? TransformDirection(t) : t;
-        public void Translate(float x, float y, float z, Space space = Space.Self) => Translate(new Vector3(x, y, z), space);
-        public void Translate(Vector3 t, Transform relativeTo) => position += relativeTo ? relativeTo.TransformDirection(t) : t;
-        public void Rotate(Vector3 eulers, Space space = Space.Self)
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(eulers);
-            if (space == Space.Self) lr = lr * q; else rotation = q * rotation;
+            if (relativeTo == Space.Self) lr = lr * q; else rotation = q * rotation;
         }
-        public void Rotate(float x, float y, float z, Space space = Space.Self) => Rotate(new Vector3(x, y, z), space);
-        public void Rotate(Vector3 axis, float angle, Space space = Space.Self)
-        {
-            if (space == Space.Self) lr = lr * Quaternion.AngleAxis(angle, axis); else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void LookAt(Transform target) => LookAt(target.position);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
@@ -83,42 +59,37 @@ namespace UnityEngine
             if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
-        public Transform parent { get => parentRaw; set => SetParent(value, true); }
-        public void SetParent(Transform p) => SetParent(p, true);
-        public void SetParent(Transform p, bool worldPositionStays)
+        // Setting the parent keeps the world position, rotation and (as near as it can) scale.
+        public Transform parent
         {
-            if (p == parentRaw) return;
-            for (var x = p; x != null; x = x.parentRaw)
-                if (x == this) { Debug.LogError("Cannot parent " + name + " under its own child."); return; }
-            Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
-            parentRaw?.children.Remove(this);
-            parentRaw = p;
-            p?.children.Add(this);
-            if (worldPositionStays)
+            get => parentRaw;
+            set
             {
+                if (value == parentRaw) return;
+                for (var x = value; x != null; x = x.parentRaw)
+                    if (x == this) { Debug.LogError("Cannot parent " + name + " under its own child."); return; }
+                Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
+                parentRaw?.children.Remove(this);
+                parentRaw = value;
+                value?.children.Add(this);
                 position = wp; rotation = wr;
-                var ps = p == null ? Vector3.one : p.lossyScale;
+                var ps = value == null ? Vector3.one : value.lossyScale;
                 ls = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
+                Engine.Refresh(gameObject);
             }
-            Engine.Refresh(gameObject);
         }
         public Transform root { get { var x = this; while (x.parentRaw != null) x = x.parentRaw; return x; } }
         public int childCount => children.Count;
         public int GetChildCount() => children.Count;
         public Transform GetChild(int index) => children[index];
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.parent = null; }
-        public bool IsChildOf(Transform p) { for (var x = this; x != null; x = x.parentRaw) if (x == p) return true; return false; }
+        // Finds by name or path among the children, inactive ones included.
         public Transform Find(string name)
         {
             var x = this;
             foreach (var part in name.Split('/'))
-            {
-                x = x.children.FirstOrDefault(c => c.Alive && c.name == part);
-                if (x == null) return null;
-            }
+                if ((x = x.children.FirstOrDefault(c => c.Alive && c.name == part)) == null) return null;
             return x;
         }
         public Transform FindChild(string name) => Find(name);
-        public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 }
