@@ -40,8 +40,10 @@ public static class Host
         PlayerPrefs.FilePath = prefs;
         s_url = Application.OpenedURL;
 
+        // Scene 0, and its first frame (the persistent objects' Start), before any input.
         Scenes.Register(device, joystick);
         Engine.Load(0);
+        Engine.Step();
     }
 
     static void Log(string message) { s_out.WriteLine("log: " + message); }
@@ -147,7 +149,7 @@ public static class Host
             s_out.WriteLine("  {0}{1}", c.GetType().Name, s.Length > 0 ? ": " + s.TrimEnd() : "");
         }
         if (t.childCount > 0)
-            s_out.WriteLine("  children: " + string.Join(", ", Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).name)));
+            s_out.WriteLine("  children: " + string.Join(", ", Enumerable.Range(0, t.childCount).Select(i => t.GetChild(i).name + (t.GetChild(i).gameObject.active ? "" : " (off)"))));
     }
 
     static string Shown(Component c)
@@ -166,9 +168,9 @@ public static class Host
             case Rigidbody r: return "velocity " + V(r.velocity);
             case SphereCollider s: return "radius " + F(s.radius) + (s.isTrigger ? ", trigger" : "") + (s.enabled ? "" : ", off");
             case BoxCollider b: return "size " + V(b.size) + (b.isTrigger ? ", trigger" : "") + (b.enabled ? "" : ", off");
-            case AudioSource a: return "clip " + Name(a.clip) + ", volume " + F(a.volume) + (a.mute ? ", muted" : "");
-            case Animation a: return "clip " + Name(a.clip) + (a.isPlaying ? ", playing" : "");
-            case Renderer r: return (r.enabled ? "" : "hidden, ") + "materials " + string.Join(", ", r.materials.Select(Name));
+            case AudioSource a: return "clip " + Name(a.clip) + (a.isPlaying ? ", playing" : "") + ", last played " + Name(a.LastPlayed) + ", volume " + F(a.volume) + (a.mute ? ", muted" : "");
+            case Animation a: return "clip " + Name(a.clip) + (a.isPlaying ? ", playing" : "") + (a.clip && a[a.clip.name] != null ? ", time " + F(a[a.clip.name].time) + ", speed " + F(a[a.clip.name].speed) : "");
+            case Renderer r: return (r.enabled ? "" : "hidden, ") + "materials " + string.Join(", ", r.sharedMaterials.Select(Name));
             case ParticleSystem p: return p.enableEmission ? "emitting" : "";
             case PlayMakerFSM f: return "last event " + f.LastEvent;
             case PlayerEntity e: return "state " + e.GetPlayerState() + ", meter " + F(e.GetMatterMeter()) + ", pieces " + e.PieceList.Count + ", deceleration " + F(e.Deceleration);
@@ -185,15 +187,31 @@ public static class Host
     static GameObject FindOrNull(string path)
     {
         string[] parts = path.Split('/');
-        GameObject go = Engine.FindRoot(parts[0]);
+        GameObject go = Engine.FindRoot(parts[0]) ?? Anywhere(parts[0]);
         for (int i = 1; go != null && i < parts.Length; i++)
         {
+            // "Name#2" is the second child of that name.
+            string[] p = parts[i].Split('#');
+            int nth = p.Length > 1 ? int.Parse(p[1]) : 1;
             Transform t = go.transform;
             go = null;
             for (int j = 0; j < t.childCount && go == null; j++)
-                if (t.GetChild(j).name == parts[i]) go = t.GetChild(j).gameObject;
+                if (t.GetChild(j).name == p[0] && --nth == 0) go = t.GetChild(j).gameObject;
         }
         return go;
+    }
+
+    // A first part that names no root names the first object of that name anywhere (it may have moved,
+    // as the blob does onto a platform).
+    static GameObject Anywhere(string name)
+    {
+        List<Transform> open = Engine.Roots.Select(r => r.transform).ToList();
+        for (int i = 0; i < open.Count; i++)
+        {
+            if (open[i].name == name) return open[i].gameObject;
+            for (int j = 0; j < open[i].childCount; j++) open.Add(open[i].GetChild(j));
+        }
+        return null;
     }
 
     static GameObject Find(string path)
@@ -223,7 +241,7 @@ public static class Host
     }
 
     static float Num(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
-    static string F(float f) { return f.ToString("0.##", CultureInfo.InvariantCulture); }
+    static string F(float f) { string s = f.ToString("0.##", CultureInfo.InvariantCulture); return s == "-0" ? "0" : s; }
     static string V(Vector3 v) { return "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")"; }
     static string V(Vector2 v) { return "(" + F(v.x) + ", " + F(v.y) + ")"; }
     static string Name(Object o) { return o ? o.name : "none"; }

@@ -11,6 +11,7 @@ public static class Scenes
     public const int ControllerTest = 42;
 
     static string s_device;
+    static Levels s_levels;
     static readonly Dictionary<string, GameObject> s_made = new Dictionary<string, GameObject>();
 
     // Registers scene 0 (persistent objects and the menu), 1 (the menu alone), 2-41 (levels 1-40) and 42.
@@ -18,7 +19,7 @@ public static class Scenes
     public static void Register(string device, string joystick)
     {
         s_device = device ?? "desktop";
-        Levels levels = ReadLevels();
+        Levels levels = s_levels = ReadLevels();
         Engine.RegisterScene(0, "Main", () => Build(() => { Persistent(); Menu(); }));
         Engine.RegisterScene(1, "Menu", () => Build(Menu));
         for (int n = 1; n <= 40; n++)
@@ -34,6 +35,13 @@ public static class Scenes
     {
         s_made.Clear();
         build();
+        // Blank placeholders where the editor held assets: materials, sprites and textures.
+        foreach (GameObject go in s_made.Values)
+        {
+            foreach (Renderer r in go.GetComponents<Renderer>()) if (r.sharedMaterials.Length == 0) r.sharedMaterial = Mat(go.name);
+            foreach (UISprite u in go.GetComponents<UISprite>()) if (u.spriteName == null) u.spriteName = go.name;
+            foreach (UITexture u in go.GetComponents<UITexture>()) if (u.mainTexture == null) u.mainTexture = Tex(go.name);
+        }
         s_made.Clear();
     }
 
@@ -149,6 +157,7 @@ public static class Scenes
         a.clip.name = clip;
         a.clip.length = length;
         a.AddClip(a.clip, clip);
+        a.playAutomatically = false;
         return a;
     }
 
@@ -230,8 +239,8 @@ public static class Scenes
 
     static void Menu()
     {
-        Levels levels = ReadLevels();
-        GameObject root = Make("MenuRoot", typeof(UIRoot));
+        Levels levels = s_levels;
+        GameObject root = Make("MenuRoot", typeof(UIRoot), typeof(AudioSource), typeof(AudioAdjuster));
         MenuSystemHandler h = root.AddComponent<MenuSystemHandler>();
         h.StoreEnabled = s_device == "ouya";
 
@@ -464,7 +473,6 @@ public static class Scenes
         pe.Core.ProgressBar = Make("Player/Core/ProgressBar");
         pe.GUIHud = Add<UISlider>("Player/Core/ProgressBar/Meter");
         pe.Core.EyeTexture = Add<UITexture>("Player/Core/Eye");
-        pe.Core.EyeTexture.mainTexture = Tex("Eye");
         pe.EntityText = pe.Core.NGUILabel = Label("Player/Core/Text");
         pe.Core.MainCamera = cam;
         pe.Pieces = Make("Player/Pieces").transform;
@@ -497,18 +505,20 @@ public static class Scenes
         Zone("Win", "Checkpoint", 300f, 5f);
 
         // A hazard of every kind: the death type comes from the collider's parent or grandparent name.
+        string[] hazards = { "Spikes", "Acid", "Base", "Grinder", "Burner", "Tesla" };
+        for (int i = 0; i < hazards.Length; i++) Make(hazards[i]).At(20f * (i + 1), 0f);
         Zone("Spikes/Collider", "InstantDeath", 20f, 0f);
         Zone("Acid/Collider", "InstantDeath", 40f, 0f);
         Zone("Base/Collider", "InstantDeath", 60f, 0f);
-        RotateObject grinder = Add<RotateObject>("Grinder");
-        grinder.Target = Make("Grinder/Blades", typeof(MeshRenderer)).At(80f, 0f).transform;
+        RotateObject grinder = s_made["Grinder"].AddComponent<RotateObject>();
+        grinder.Target = Make("Grinder/Blades", typeof(MeshRenderer)).transform;
         grinder.speed = 180f;
         Zone("Grinder/Blades/Collider", "InstantDeath", 80f, 0f);
         OnOffEmitter burner = Add<OnOffEmitter>("Burner/FireEmitter");
-        burner.ColliderObj = Zone("Burner/FireEmitter/Flame", "InstantDeath", 120f, 0f).GetComponent<Collider>();
+        burner.ColliderObj = Zone("Burner/FireEmitter/Flame", "InstantDeath", 100f, 0f).GetComponent<Collider>();
         burner.OnParticlePrefabs = new List<ParticleSystem> { Add<ParticleSystem>("Burner/FireEmitter/Fire") };
-        OnOffEmitter tesla = Add<OnOffEmitter>("Tesla");
-        tesla.ColliderObj = Zone("Tesla/Arc", "InstantDeath", 140f, 0f).GetComponent<Collider>();
+        OnOffEmitter tesla = s_made["Tesla"].AddComponent<OnOffEmitter>();
+        tesla.ColliderObj = Zone("Tesla/Arc", "InstantDeath", 120f, 0f).GetComponent<Collider>();
         Add<ParticleSystem>("Tesla/Spark");
         tesla.OnParticlePrefabs = new List<ParticleSystem>();
         tesla.BatteryLight = Add<UISlider>("Tesla/Battery");
@@ -527,7 +537,9 @@ public static class Scenes
         crate.GetComponent<KeepInBounds>().m_boundsTarget = bounds.GetComponent<MeshRenderer>();
         GameObject platform = Solid("_Interactives/Platform", "Default", 160f, 10f);
         platform.tag = "Platform";
-        Anim(platform, "PlatformMove", 4f);
+        Animation ride = Anim(platform, "PlatformMove", 4f);
+        ride.playAutomatically = true;
+        ride.wrapMode = ride.clip.wrapMode = WrapMode.Loop;
         Animation door = Anim(Make("_Interactives/Door", typeof(MeshRenderer)), "DoorOpen", 1f);
         List<Animation> lifts = new List<Animation> { Anim(Make("_Interactives/Lift1"), "LiftUp", 1f), Anim(Make("_Interactives/Lift2"), "LiftUp", 1f) };
 
@@ -567,7 +579,7 @@ public static class Scenes
 
         // An enemy, sounds, and the look of things.
         DeleteOnCollision enemy = Add<DeleteOnCollision>("Enemy", typeof(Rigidbody), typeof(MeshRenderer));
-        enemy.gameObject.At(260f, 5f);
+        enemy.gameObject.At(15f, 10f); // within a shot's reach of the spawn point (matter kills it within 15 units)
         enemy.TargetGameObject = enemy.transform;
         enemy.TargetRigidBody = enemy.GetComponent<Rigidbody>();
         enemy.TargetCollider = Sphere(enemy.gameObject, 2f, false);

@@ -19,7 +19,8 @@ public class OuyaGameObject : MonoBehaviour
     public List<string> Purchasables = new List<string>();
     public float DeadZone = 0.25f;
 
-    void Awake() { Singleton = this; }
+    // Lives across scene loads, as Ouya's Awake expects to find it again.
+    void Awake() { Singleton = this; DontDestroyOnLoad(gameObject); }
 
     // Reads 0 inside the dead zone; beyond it the magnitude is rescaled to 0..1, keeping the sign.
     public float InterpolateDeadZone(float value)
