@@ -14,8 +14,8 @@ public static class Host
     static string s_url;
 
     // device: "desktop", "ouya" or "android"; joystick: a connected controller's name, or null; prefs: the
-    // PlayerPrefs file, or null.
-    public static void Start(string device = "desktop", string joystick = null, string prefs = null, TextWriter output = null)
+    // PlayerPrefs file, or null; build: "demo" or "beta" for those builds, or null for the full game.
+    public static void Start(string device = "desktop", string joystick = null, string prefs = null, TextWriter output = null, string build = null)
     {
         s_out = output ?? Console.Out;
         // A previous run's objects go as at a quit, so their listeners leave the game's static events.
@@ -41,7 +41,7 @@ public static class Host
         s_url = Application.OpenedURL;
 
         // Scene 0, and its first frame (the persistent objects' Start), before any input.
-        Scenes.Register(device, joystick);
+        Scenes.Register(device, joystick, build);
         Engine.Load(0);
         Engine.Step();
     }
@@ -156,7 +156,7 @@ public static class Host
     {
         switch (c)
         {
-            case UILabel l: return "\"" + l.text + "\"";
+            case UILabel l: return "\"" + l.text + "\"" + (l.material ? ", colour " + l.material.color : "");
             case UISprite s: return "sprite " + s.spriteName;
             case UITexture x: return "texture " + Name(x.mainTexture) + ", uv " + x.uvRect.x.ToString(CultureInfo.InvariantCulture) + " " + x.uvRect.y.ToString(CultureInfo.InvariantCulture);
             case UISlider s: return "value " + F(s.sliderValue);
@@ -170,7 +170,9 @@ public static class Host
             case BoxCollider b: return "size " + V(b.size) + (b.isTrigger ? ", trigger" : "") + (b.enabled ? "" : ", off");
             case AudioSource a: return "clip " + Name(a.clip) + (a.isPlaying ? ", playing" : "") + ", last played " + Name(a.LastPlayed) + ", volume " + F(a.volume) + (a.mute ? ", muted" : "");
             case Animation a: return "clip " + Name(a.clip) + (a.isPlaying ? ", playing" : "") + (a.clip && a[a.clip.name] != null ? ", time " + F(a[a.clip.name].time) + ", speed " + F(a[a.clip.name].speed) : "");
-            case Renderer r: return (r.enabled ? "" : "hidden, ") + "materials " + string.Join(", ", r.sharedMaterials.Select(Name));
+            case Renderer r: return (r.enabled ? "" : "hidden, ") + "materials " + string.Join(", ", r.sharedMaterials.Select(Mat))
+                + (r is SkinnedMeshRenderer sk && sk.sharedMesh ? ", mesh " + sk.sharedMesh.vertices.Length + " vertices, triangles " + string.Join(" ", sk.sharedMesh.triangles) : "");
+            case MeshFilter f: return f.sharedMesh ? "uv " + string.Join(" ", f.sharedMesh.uv.Select(V)) : "";
             case ParticleSystem p: return p.enableEmission ? "emitting" : "";
             case PlayMakerFSM f: return "last event " + f.LastEvent;
             case PlayerEntity e: return "state " + e.GetPlayerState() + ", meter " + F(e.GetMatterMeter()) + ", pieces " + e.PieceList.Count + ", deceleration " + F(e.Deceleration);
@@ -245,4 +247,11 @@ public static class Host
     static string V(Vector3 v) { return "(" + F(v.x) + ", " + F(v.y) + ", " + F(v.z) + ")"; }
     static string V(Vector2 v) { return "(" + F(v.x) + ", " + F(v.y) + ")"; }
     static string Name(Object o) { return o ? o.name : "none"; }
+    // A material with what the scripts change: texture offset and scale, render queue.
+    static string Mat(Material m)
+    {
+        if (!m) return "none";
+        Vector2 o = m.GetTextureOffset("_MainTex"), s = m.GetTextureScale("_MainTex");
+        return m.name + (o != Vector2.zero ? " offset " + V(o) : "") + (s != new Vector2(1, 1) ? " scale " + V(s) : "") + (m.renderQueue != 2000 ? " queue " + m.renderQueue : "");
+    }
 }

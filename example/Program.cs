@@ -5,20 +5,21 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string device = "desktop", joystick = null, prefs = null;
+        string device = "desktop", joystick = null, prefs = null, build = null;
         for (int i = 0; i < args.Length; i += 2)
         {
             string value = i + 1 < args.Length ? args[i + 1] : null;
             if (value != null && args[i] == "--device") device = value;
             else if (value != null && args[i] == "--joystick") joystick = value;
             else if (value != null && args[i] == "--prefs") prefs = value;
+            else if (value != null && args[i] == "--build") build = value;
             else
             {
-                Console.Error.WriteLine("usage: Example [--device desktop|ouya|android] [--joystick NAME] [--prefs FILE]");
+                Console.Error.WriteLine("usage: Example [--device desktop|ouya|android] [--joystick NAME] [--prefs FILE] [--build demo|beta]");
                 return 2;
             }
         }
-        Host.Start(device, joystick, prefs, Console.Out);
+        Host.Start(device, joystick, prefs, Console.Out, build);
         string line;
         while ((line = Console.ReadLine()) != null)
         {

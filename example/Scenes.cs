@@ -10,15 +10,17 @@ public static class Scenes
 {
     public const int ControllerTest = 42;
 
-    static string s_device;
+    static string s_device, s_build;
     static Levels s_levels;
     static readonly Dictionary<string, GameObject> s_made = new Dictionary<string, GameObject>();
 
     // Registers scene 0 (persistent objects and the menu), 1 (the menu alone), 2-41 (levels 1-40) and 42.
-    // The console build (device "ouya") enables the store; the scenes do not depend on the controller.
-    public static void Register(string device, string joystick)
+    // The console build (device "ouya") enables the store; a "demo" or "beta" build marks the levels' GameLogic so;
+    // the scenes do not depend on the controller.
+    public static void Register(string device, string joystick, string build = null)
     {
         s_device = device ?? "desktop";
+        s_build = build;
         Levels levels = s_levels = ReadLevels();
         Engine.RegisterScene(0, "Main", () => Build(() => { Persistent(); Menu(); }));
         Engine.RegisterScene(1, "Menu", () => Build(Menu));
@@ -459,7 +461,7 @@ public static class Scenes
         pe.MainBlob = Matter("Player/MainBlob", "Player", pe.MaxSize, fields);
         pe.MainBlob.gameObject.At(0f, 5f);
         pe.MainBlob.InfluenceCollider.Off();
-        pe.Core = Add<PlayerCore>("Player/Core", typeof(AudioSource), typeof(AudioAdjuster));
+        pe.Core = Add<PlayerCore>("Player/Core", typeof(Rigidbody), typeof(AudioSource), typeof(AudioAdjuster)); // a body, so its trigger meets the pieces' fields
         pe.Core.gameObject.Layer("Core").At(0f, 5f);
         Sphere(pe.Core.gameObject, pe.MaxSize, true);
         pe.CoreAudioSource = pe.Core.GetComponent<AudioSource>();
@@ -535,8 +537,10 @@ public static class Scenes
         bounds.AddComponent<MeshRenderer>();
         GameObject crate = Solid("_Interactives/Crate", "Moveable", 30f, 5f, typeof(Rigidbody), typeof(MeshRenderer), typeof(KeepInBounds));
         crate.GetComponent<KeepInBounds>().m_boundsTarget = bounds.GetComponent<MeshRenderer>();
-        GameObject platform = Solid("_Interactives/Platform", "Default", 160f, 10f);
+        GameObject platform = Solid("_Interactives/Platform", "Default", 160f, 10f, typeof(Rigidbody));
         platform.tag = "Platform";
+        // Its clip's curves moved it; the stand-in's clips have none, so its body's velocity does.
+        platform.GetComponent<Rigidbody>().velocity = new Vector3(2f, 0f, 0f);
         Animation ride = Anim(platform, "PlatformMove", 4f);
         ride.playAutomatically = true;
         ride.wrapMode = ride.clip.wrapMode = WrapMode.Loop;
@@ -609,6 +613,8 @@ public static class Scenes
         GameLogic gl = Add<GameLogic>("GameLogic");
         gl.player = s_made["Player"].transform;
         gl.playerEntity = pe;
+        gl.IsDemo = s_build == "demo";
+        gl.IsBeta = s_build == "beta";
         gl.SpawnPoint = s_made["SpawnPoint"].transform;
         gl.DeathAnimations = Deaths("SpikeDeath", "FireDeath", "TeslaDeath", "GrindDeath", "AcidDeath", "BaseDeath");
         gl.TouchUI = touch;

@@ -33,6 +33,7 @@ public class AwardHandler : MonoBehaviour {
 	}
     private Awards m_awards;
     private bool m_isProcessing = false;
+    private Award m_shown;
     private List<Award> m_AwardQueue = new List<Award>();
     
 	void Start () {
@@ -68,7 +69,7 @@ public class AwardHandler : MonoBehaviour {
             AwardGameObject.SetActiveRecursively(true);
             // The newest queued award is shown first, so awards arriving together display last-in
             // first-out.
-            int id = m_AwardQueue[m_AwardQueue.Count - 1].Id;
+            int id = (m_shown = m_AwardQueue[m_AwardQueue.Count - 1]).Id;
             Award currentAward = FindAwardById(id);
             string key = string.Format("Awards_{0}_Key", id.ToString());
 
@@ -98,10 +99,10 @@ public class AwardHandler : MonoBehaviour {
         {
 
             Award currentAward = FindAwardById(id);
-            m_AwardQueue.Add(currentAward);
+            if (null != currentAward) m_AwardQueue.Add(currentAward);
         }
     }
-    void Destroy()
+    void OnDestroy()
     {
         AwardEvent.removeEventListener(new AwardEvent.AwardEventHandler(HandleAwardEvent));
     }
@@ -109,9 +110,7 @@ public class AwardHandler : MonoBehaviour {
     {
         yield return new WaitForSeconds(WaitBeforeHide);
 
-        // Assumes the shown award is still last; one queued during the wait would be removed
-        // instead.
-        int id = m_AwardQueue[m_AwardQueue.Count - 1].Id;
+        int id = m_shown.Id;
         Award currentAward = FindAwardById(id);
         string key = string.Format("Awards_{0}_Key", id.ToString());
         if (null != currentAward)
@@ -125,7 +124,7 @@ public class AwardHandler : MonoBehaviour {
 
         Anim.clip = AnimateOut;
         Anim.Play();
-        m_AwardQueue.RemoveAt(m_AwardQueue.Count - 1);
+        m_AwardQueue.Remove(m_shown);
         m_isProcessing = false;
         
     }

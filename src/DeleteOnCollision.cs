@@ -39,7 +39,7 @@ public class DeleteOnCollision : MonoBehaviour {
 	       	// A player who has already won is not killed.
 	       	if(GameLogic.Singleton.playerEntity.GetPlayerState() != PlayerEntity.PlayerState.win)
 	       	{
-		        GameLogic.Singleton.playerEntity.SetPlayerState(PlayerEntity.PlayerState.dead);
+		        GameLogic.Singleton.playerEntity.GroosomDeath(null);
 		    }
         }
         else if (other.gameObject.name.Equals("Influence"))
