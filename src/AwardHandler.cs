@@ -102,7 +102,7 @@ public class AwardHandler : MonoBehaviour {
             if (null != currentAward) m_AwardQueue.Add(currentAward);
         }
     }
-    void OnDestroy()
+    void Destroy()
     {
         AwardEvent.removeEventListener(new AwardEvent.AwardEventHandler(HandleAwardEvent));
     }

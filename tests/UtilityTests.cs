@@ -3,10 +3,15 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts from a fresh engine: no objects, no scenes, no PlayerPrefs.
+// Each test starts from a fresh engine: no objects, no scenes, no PlayerPrefs. The last test's objects go first
+// as at a quit (OnDestroy runs), so their listeners leave the game's static events.
 public abstract class EngineTest
 {
-    protected EngineTest() { Engine.Reset(); }
+    protected EngineTest()
+    {
+        foreach (GameObject root in Engine.Roots) Object.DestroyImmediate(root);
+        Engine.Reset();
+    }
 }
 
 public class UtilityTests : EngineTest
