@@ -36,7 +36,7 @@ public static class Host
             Engine.JoystickNames = new[] { joystick };
             OuyaGameObject.devices.Add(new OuyaGameObject.Device { id = 0, name = joystick, player = OuyaPlayer.player1, playerNum = 1 });
         }
-        OuyaSDK.Catalogue.Add(new Product("Gravi_Unlock_Demo", "Gravi full game", 299));
+        OuyaSDK.Catalogue.Add(new Product("Gravi_Unlock_Demo", "Full game unlock", 299));
         PlayerPrefs.FilePath = prefs;
         s_url = Application.OpenedURL;
 

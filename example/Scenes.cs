@@ -543,7 +543,7 @@ public static class Scenes
         platform.GetComponent<Rigidbody>().velocity = new Vector3(2f, 0f, 0f);
         Animation ride = Anim(platform, "PlatformMove", 4f);
         ride.playAutomatically = true;
-        ride.wrapMode = ride.clip.wrapMode = WrapMode.Loop;
+        ride.wrapMode = WrapMode.Loop;
         Animation door = Anim(Make("_Interactives/Door", typeof(MeshRenderer)), "DoorOpen", 1f);
         List<Animation> lifts = new List<Animation> { Anim(Make("_Interactives/Lift1"), "LiftUp", 1f), Anim(Make("_Interactives/Lift2"), "LiftUp", 1f) };
 

@@ -4,21 +4,20 @@ using UnityEngine;
 
 public static class UICamera
 {
-    static readonly List<GameObject> s_pressed = new List<GameObject>();
+    // Held by reference: Unity's == makes destroyed objects equal to one another.
+    static readonly HashSet<GameObject> s_pressed = new HashSet<GameObject>(ReferenceEqualityComparer.Instance);
 
     static void Send(GameObject go, string message, object value)
     {
         go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
     }
 
-    static bool Unpress(GameObject go) { return s_pressed.RemoveAll(g => ReferenceEquals(g, go)) > 0; }
-
     public static void Click(GameObject go)
     {
         Send(go, "OnHover", true);
         Send(go, "OnPress", true);
         Send(go, "OnSelect", true);
-        Unpress(go);
+        s_pressed.Remove(go);
         Send(go, "OnPress", false);
         Send(go, "OnClick", null);
     }
@@ -27,17 +26,13 @@ public static class UICamera
 
     public static void Drag(GameObject go, Vector2 delta)
     {
-        if (!s_pressed.Exists(g => ReferenceEquals(g, go)))
-        {
-            s_pressed.Add(go);
-            Send(go, "OnPress", true);
-        }
+        if (s_pressed.Add(go)) Send(go, "OnPress", true);
         Send(go, "OnDrag", delta);
     }
 
     public static void Release(GameObject go)
     {
-        Unpress(go);
+        s_pressed.Remove(go);
         Send(go, "OnPress", false);
     }
 }

@@ -1,15 +1,12 @@
-// Stand-in for NGUI's UISlider (not NGUI): sliderValue in 0..1, dragged along its size; a new value is sent
+// Stand-in for NGUI's UISlider (not NGUI): sliderValue in 0..1, dragged across its width; a new value is sent
 // to eventReceiver's functionName before the slider holds it, so the receiver sees the old one in sliderValue.
 using UnityEngine;
 
 public class UISlider : MonoBehaviour
 {
-    public enum Direction { Horizontal, Vertical }
-
     public Transform thumb;
     public GameObject eventReceiver;
     public string functionName = "OnSliderChange";
-    public Direction direction = Direction.Horizontal;
     public Vector2 fullSize = new Vector2(200f, 20f);
 
     float mValue = 1f;
@@ -38,7 +35,6 @@ public class UISlider : MonoBehaviour
 
     void OnDrag(Vector2 delta)
     {
-        float size = direction == Direction.Horizontal ? fullSize.x : fullSize.y;
-        if (size > 0f) sliderValue += (direction == Direction.Horizontal ? delta.x : delta.y) / size;
+        if (fullSize.x > 0f) sliderValue += delta.x / fullSize.x;
     }
 }

@@ -71,7 +71,7 @@ namespace UnityEngine
         internal static void RequestLoad(int index, AsyncOperation op)
         {
             if (op != null) pendingOps.Add(op);
-            if (inFrame || loading) pendingLoad = index; else Load(index);
+            Load(index);
         }
 
         public static void Load(int index)
@@ -103,11 +103,13 @@ namespace UnityEngine
             }
         }
 
-        public static void Prefab(GameObject go) { go.prefab = true; foreach (var g in go.Tree(true).ToList()) foreach (var c in g.comps.ToList()) Sync(c); }
+        public static void Prefab(GameObject go) { go.prefab = true; Refresh(go); }
         internal static bool IsPrefab(GameObject g) { for (var t = g.transform; t != null; t = t.parentRaw) if (t.gameObject.prefab) return true; return false; }
         public static IReadOnlyList<GameObject> Roots => objects.Where(g => !g.destroyed && g.transform.parentRaw == null && !g.prefab).ToList();
         public static GameObject FindRoot(string name) => Roots.FirstOrDefault(g => g.name == name);
         internal static GameObject[] LiveObjects() => objects.Where(g => !g.destroyed && !IsPrefab(g)).ToArray();
+        // The components of type T on active live objects, taken before any of them runs.
+        internal static List<T> Active<T>() => objects.Where(Live).SelectMany(g => g.comps.OfType<T>()).ToList();
         internal static void Register(GameObject g) => objects.Add(g);
         internal static bool Live(GameObject g) => g is object && !g.destroyed && g.activeInHierarchy && !IsPrefab(g);
 
@@ -271,7 +273,7 @@ namespace UnityEngine
         public static void Step(int frames = 1) { for (int i = 0; i < frames; i++) Frame(); }
         public static void Wait(float seconds) => Step((int)Math.Ceiling(seconds / 0.02 - 1e-6));
 
-        static List<MonoBehaviour> Behaviours() => LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<MonoBehaviour>()).ToList();
+        static List<MonoBehaviour> Behaviours() => Active<MonoBehaviour>();
         static bool Running(MonoBehaviour m) => m.Alive && m.enabled && Live(m.go);
         static void EnsureStarted(MonoBehaviour m)
         {
@@ -302,7 +304,7 @@ namespace UnityEngine
                 if (Time.timeScale > 0f)
                 {
                     Phase("FixedUpdate");
-                    foreach (var rb in LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<Rigidbody>()).ToList()) rb.Step(Time.fixedDeltaTime);
+                    foreach (var rb in Active<Rigidbody>()) rb.Step(Time.fixedDeltaTime);
                 }
                 Phase("Update");
                 Phase("LateUpdate");
@@ -319,8 +321,7 @@ namespace UnityEngine
                     if (i.rate > 0f) i.next += i.rate; else invokes.Remove(i);
                     if (Live(i.m.go) && FindMethod(i.m.GetType(), i.name, 0) is MethodInfo mi) Invoke(mi, i.m, null);
                 }
-                foreach (var a in LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.OfType<Animation>()).ToList())
-                    if (a.enabled) a.Advance(Time.deltaTime);
+                foreach (var a in Active<Animation>()) if (a.enabled) a.Advance(Time.deltaTime);
                 for (int pass = 0; pass < 4; pass++)
                 {
                     var due = destroys.Where(d => d.at < 0 || d.at <= Time.now + Eps).ToList();

@@ -21,7 +21,6 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         T Get<T>(string p, T d) => props.TryGetValue(p, out var v) ? (T)v : d;
         public Color color { get => Get("_Color", new Color(1, 1, 1)); set => props["_Color"] = value; }
-        public Texture mainTexture { get => Get<Texture>("_MainTex", null); set => props["_MainTex"] = value; }
         public Vector2 GetTextureOffset(string p) => Get(p + " offset", Vector2.zero);
         public void SetTextureOffset(string p, Vector2 o) => props[p + " offset"] = o;
         public Vector2 GetTextureScale(string p) => Get(p + " scale", new Vector2(1, 1));
@@ -33,26 +32,20 @@ namespace UnityEngine
         Material[] shared = new Material[0];
         [NonSerialized] bool[] owned = new bool[0];
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial
-        {
-            get => shared.Length > 0 ? shared[0] : null;
-            set { if (shared.Length == 0) shared = new Material[1]; Array.Resize(ref owned, shared.Length); shared[0] = value; owned[0] = false; }
-        }
+        public Material sharedMaterial { get => First; set => SetFirst(value, false); }
         public Material[] sharedMaterials => (Material[])shared.Clone();
         // Reading `material(s)` gives this renderer its own copies, as Unity does; setting them uses what is given.
-        public Material material
-        {
-            get { Own(); return shared.Length > 0 ? shared[0] : null; }
-            set { if (shared.Length == 0) shared = new Material[1]; Array.Resize(ref owned, shared.Length); shared[0] = value; owned[0] = true; }
-        }
+        public Material material { get { Own(); return First; } set => SetFirst(value, true); }
         public Material[] materials
         {
             get { Own(); return (Material[])shared.Clone(); }
             set { shared = (Material[])(value ?? new Material[0]).Clone(); owned = shared.Select(_ => true).ToArray(); }
         }
+        Material First => shared.Length > 0 ? shared[0] : null;
+        void SetFirst(Material m, bool own) { if (shared.Length == 0) shared = new Material[1]; Array.Resize(ref owned, shared.Length); shared[0] = m; owned[0] = own; }
         void Own()
         {
-            if (owned == null || owned.Length != shared.Length) Array.Resize(ref owned, shared.Length);
+            Array.Resize(ref owned, shared.Length);
             for (int i = 0; i < shared.Length; i++)
                 if (!owned[i] && shared[i]) { shared[i] = new Material(shared[i]) { name = shared[i].name + " (Instance)" }; owned[i] = true; }
         }
@@ -107,7 +100,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
         [NonSerialized] bool playing, woke;
         [NonSerialized] double since;
         public AudioClip LastPlayed { get; private set; }
@@ -118,7 +110,7 @@ namespace UnityEngine
         internal override void OnLive(bool live)
         {
             if (!live) playing = false;
-            else if (!woke) { woke = true; if (playOnAwake) Play(); }
+            else if (!woke) { woke = true; Play(); } // plays on awake, as Unity's default does
         }
     }
 
@@ -132,7 +124,6 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; } = 1f;
-        public WrapMode wrapMode { get; set; }
     }
 
     public class AnimationState
@@ -198,7 +189,7 @@ namespace UnityEngine
             {
                 s.time += s.speed * dt;
                 if (s.time >= 0f && s.time <= s.length) continue;
-                if ((s.clip.wrapMode == WrapMode.Default ? wrapMode : s.clip.wrapMode) == WrapMode.Loop && s.length > 0f)
+                if (wrapMode == WrapMode.Loop && s.length > 0f)
                     s.time -= (float)Math.Floor(s.time / s.length) * s.length;
                 else { s.enabled = false; s.time = 0f; }
             }
@@ -218,16 +209,14 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public bool orthographic { get; set; }
-        public float orthographicSize { get; set; } = 5f;
         public static Camera main => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.tag == "MainCamera")
             .SelectMany(g => g.GetComponents<Camera>()).FirstOrDefault(c => c.enabled);
-        // A pinhole (or orthographic) projection centred on the screen.
+        // A pinhole projection centred on the screen.
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             var d = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            float f = orthographic ? Screen.height * 0.5f / orthographicSize : Screen.height * 0.5f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float k = orthographic || d.z == 0f ? f : f / d.z;
+            float f = Screen.height * 0.5f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float k = d.z == 0f ? f : f / d.z;
             return new Vector3(Screen.width * 0.5f + d.x * k, Screen.height * 0.5f + d.y * k, d.z);
         }
     }

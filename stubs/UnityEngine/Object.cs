@@ -41,7 +41,7 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject.keep = true;
         }
         public static Object FindObjectOfType(Type type) =>
-            Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.comps.ToArray()).FirstOrDefault(c => c.Alive && type.IsInstanceOfType(c));
+            Engine.Active<Component>().FirstOrDefault(c => c.Alive && type.IsInstanceOfType(c));
 
         // Clones the whole GameObject hierarchy of `original`; references into it are remapped into the clone.
         static Object Clone(Object original, Vector3? pos, Quaternion? rot)
@@ -66,7 +66,7 @@ namespace UnityEngine
         }
         static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map, List<(Component, Component)> pairs)
         {
-            var g = new GameObject(src.name, true) { tag = src.tag, layer = src.layer, own = src.own };
+            var g = new GameObject(src.name) { tag = src.tag, layer = src.layer, own = src.own };
             map[src] = g;
             foreach (var c in src.comps.Where(c => c.Alive).ToList())
             {
@@ -166,7 +166,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => go.GetComponentsInChildren(t, includeInactive);
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => go.SendMessage(methodName, null, options);
     }
 
     public class Behaviour : Component
@@ -214,8 +213,7 @@ namespace UnityEngine
         public int layer { get; set; }
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, true) { }
-        internal GameObject(string name, bool bare)
+        public GameObject(string name)
         {
             this.name = name;
             t = new Transform { go = this };
@@ -268,7 +266,6 @@ namespace UnityEngine
             if (!Engine.Deliver(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
 
         // By name, or by path ("a/b", "/root/b"), among active objects.
         public static GameObject Find(string name)

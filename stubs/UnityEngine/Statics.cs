@@ -36,7 +36,6 @@ namespace UnityEngine
             buttons = pendingButtons; pendingButtons = new HashSet<int>();
         }
         public static bool GetKeyDown(KeyCode k) => keys.Contains(k);
-        public static bool GetKey(KeyCode k) => keys.Contains(k);
         public static bool GetMouseButtonDown(int b) => buttons.Contains(b);
         public static float GetAxis(string name) => axes.TryGetValue(name, out var v) ? v : 0f;
         public static string[] GetJoystickNames() => (string[])joysticks.Clone();
@@ -117,7 +116,6 @@ namespace UnityEngine
         public static event Action<string> Logged;
         static void Raise(object message) => Logged?.Invoke(message?.ToString() ?? "Null");
         public static void Log(object message) => Raise(message);
-        public static void LogWarning(object message) => Raise(message);
         public static void LogError(object message) => Raise(message);
         // As the player logs a script's exception: the message, then the script frames.
         internal static void LogException(Exception e) => Raise(e.GetType().Name + ": " + e.Message + string.Concat((e.StackTrace ?? "")

@@ -5,8 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component
     {
         [NonSerialized] internal Transform parentRaw;
@@ -27,11 +25,7 @@ namespace UnityEngine
             get => parentRaw == null ? lr : parentRaw.rotation * lr;
             set => lr = parentRaw == null ? value : Quaternion.Inverse(parentRaw.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentRaw == null ? ls : Vector3.Scale(parentRaw.lossyScale, ls);
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -45,18 +39,13 @@ namespace UnityEngine
         }
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) lr = lr * q; else rotation = q * rotation;
-        }
-        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        // Turns about the object's own axes.
+        public void Rotate(Vector3 eulers) => lr = lr * Quaternion.Euler(eulers);
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void LookAt(Vector3 worldPosition)
         {
             var d = worldPosition - position;
-            if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, worldUp);
+            if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, Vector3.up);
         }
 
         // Setting the parent keeps the world position, rotation and (as near as it can) scale.
