@@ -14,8 +14,9 @@ public static class Host
     static string s_url;
 
     // device: "desktop", "ouya" or "android"; joystick: a connected controller's name, or null; prefs: the
-    // PlayerPrefs file, or null; build: "demo" or "beta" for those builds, or null for the full game.
-    public static void Start(string device = "desktop", string joystick = null, string prefs = null, TextWriter output = null, string build = null)
+    // PlayerPrefs file, or null; build: "demo" or "beta" for those builds, or null for the full game; scene: the
+    // scene built and started first, as the editor plays one scene (0: the persistent objects and the menu).
+    public static void Start(string device = "desktop", string joystick = null, string prefs = null, TextWriter output = null, string build = null, int scene = 0)
     {
         s_out = output ?? Console.Out;
         // A previous run's objects go as at a quit, so their listeners leave the game's static events.
@@ -40,15 +41,16 @@ public static class Host
         PlayerPrefs.FilePath = prefs;
         s_url = Application.OpenedURL;
 
-        // Scene 0, and its first frame (the persistent objects' Start), before any input.
+        // The first scene, and its first frame (e.g. the persistent objects' Start), before any input.
         Scenes.Register(device, joystick, build);
-        Engine.Load(0);
+        Engine.Load(scene);
         Engine.Step();
     }
 
     static void Log(string message) { s_out.WriteLine("log: " + message); }
 
-    // Runs one command line; false once the session is over (quit, or the game quit).
+    // Runs one command line; false once the session is over (quit, or the game quit). As the Unity player does
+    // at quit, PlayerPrefs are then written to their file.
     public static bool Execute(string line, TextWriter output)
     {
         s_out = output ?? s_out;
@@ -56,15 +58,22 @@ public static class Host
         if (a.Count == 0 || a[0].StartsWith("#")) return true;
         try
         {
-            if (!Run(a)) return false;
+            if (!Run(a)) return Quit();
         }
         catch (Exception e)
         {
             s_out.WriteLine("error: " + (e.InnerException ?? e).Message);
         }
         if (Application.OpenedURL != s_url) s_out.WriteLine("opened URL: " + (s_url = Application.OpenedURL));
-        if (Application.QuitRequested) s_out.WriteLine("the game quit");
-        return !Application.QuitRequested;
+        if (!Application.QuitRequested) return true;
+        s_out.WriteLine("the game quit");
+        return Quit();
+    }
+
+    static bool Quit()
+    {
+        PlayerPrefs.Save();
+        return false;
     }
 
     static bool Run(List<string> a)

@@ -30,7 +30,7 @@ public static class Scenes
             LevelElementSerializable e = levels == null ? null : levels.LevelElements.FirstOrDefault(l => l.Level == n);
             Engine.RegisterScene(n + 1, e != null ? e.Name : string.Format("Level{0:00}", n), () => Build(() => Level(level)));
         }
-        Engine.RegisterScene(ControllerTest, "TestController", () => Build(() => Make("TestController", typeof(TestController))));
+        Engine.RegisterScene(ControllerTest, "TestController", () => Build(ControllerTestScene));
     }
 
     static void Build(Action build)
@@ -218,6 +218,14 @@ public static class Scenes
 
         // GarbageCollectionManager is internal to the game's assembly.
         Make("GarbageCollection", Type.GetType("GarbageCollectionManager, Game"));
+    }
+
+    // ---- scene 42: the controller test, with the console SDK's object it reads; loaded over scene 0 the
+    // persistent one serves.
+    static void ControllerTestScene()
+    {
+        if (GameObject.Find("OuyaGameObject") == null) Add<OuyaGameObject>("OuyaGameObject");
+        Make("TestController", typeof(TestController));
     }
 
     // ---- scenes 0 and 1: the menu UI root with every panel (the handler shows them)
@@ -657,7 +665,7 @@ public static class Scenes
         boss.MainBlob.InfluenceCollider.Off();
         boss.PrefabPlayerMatter = BossBlob("BossMatter", 1f, fields);
         Engine.Prefab(boss.PrefabPlayerMatter.gameObject);
-        boss.Core = Add<BossCore>("Boss/Core");
+        boss.Core = Add<BossCore>("Boss/Core", typeof(Rigidbody)); // a body, as the player's core has
         boss.Core.gameObject.tag = "Boss";
         boss.Core.gameObject.At(150f, 5f);
         Sphere(boss.Core.gameObject, boss.MaxSize, true);

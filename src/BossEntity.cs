@@ -83,7 +83,7 @@ public class BossEntity : MonoBehaviour
 		MainBlob.InfluenceCollider.gameObject.SetActiveRecursively (false);
 		AimObject.gameObject.SetActiveRecursively (false);
 		
-		for (int i = 0; i < PieceList.Count; i++) {
+		for (int i = PieceList.Count - 1; i >= 0; i--) {
 			BossMatter matter = PieceList [i];
 			DestroyMatterSafe (matter);
 		}
@@ -531,7 +531,7 @@ public class BossEntity : MonoBehaviour
 		// The sound and teardown run either way.
 		if ( null != deathPrefab )
 		{
-			for (int i = 0; i < PieceList.Count; i++ )
+			for (int i = PieceList.Count - 1; i >= 0; i-- )
 			{
 				BossMatter matter = PieceList[i];
 				DestroyMatterSafe(matter);

@@ -14,9 +14,9 @@ public class MenuTests : EngineTest
     const string Complete = "MenuRoot/LevelComplete/", Options = "MenuRoot/Options/";
     readonly StringWriter m_out = new StringWriter();
 
-    void Start(string device = "desktop", string joystick = null, string build = null)
+    void Start(string device = "desktop", string joystick = null, string build = null, string prefs = null)
     {
-        Host.Start(device, joystick, null, m_out, build);
+        Host.Start(device, joystick, prefs, m_out, build);
     }
 
     // Example commands, one a line.
@@ -213,7 +213,9 @@ public class MenuTests : EngineTest
     [Fact]
     public void JoystickPromptOnANonConsoleDeviceRemembersTheChoice()
     {
-        Start("desktop", "Gamepad F310");
+        string prefs = Path.GetTempFileName();
+        File.Delete(prefs);
+        Start("desktop", "Gamepad F310", null, prefs);
         Assert.Equal(MenuStates.JOYSTICK, State);
         Assert.Equal("ButtonHover", Sprite("MenuRoot/JoystickPrompt/Yes"));
         Run("pad DPAD_RIGHT\npad DPAD_LEFT\npad DPAD_LEFT\npad Y");
@@ -223,6 +225,11 @@ public class MenuTests : EngineTest
         Assert.Equal(MenuStates.MAIN, State);
         Assert.True(MenuSystemHandler.OverrideJoystick);
         Assert.Equal((1, 1), (PlayerPrefs.GetInt("OverrideJoystick"), PlayerPrefs.GetInt("RememberJoystickSettings")));
+        // The quit writes the prefs, and the next start with them skips the prompt.
+        Assert.False(Host.Execute("quit", m_out));
+        Start("desktop", "Gamepad F310", null, prefs);
+        File.Delete(prefs);
+        Assert.Equal(MenuStates.MAIN, State);
 
         Start("desktop", "Gamepad F310");
         Run("click MenuRoot/JoystickPrompt/Yes");

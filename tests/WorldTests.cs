@@ -144,15 +144,26 @@ public class WorldTests : EngineTest
         Assert.Empty(boss.PieceList);
         Assert.Equal(10f, boss.MainBlob.GetSize());
 
-        // The player's death puts the boss back as it was at the level start.
-        Run("send Boss/MainBlob Mitosis 4", "enter Player/MainBlob Base/Collider", "wait 1.2");
+        // A piece stuck on a moveable object meets the boss's core, which has a body to cap.
+        Run("send Boss/MainBlob Mitosis 4", "wait 0.3", "hit Boss/Pieces/SubMatter _Interactives/Crate", "step 10",
+            "stay _Interactives/Crate/SubMatter/InfluenceCollider Boss/Core", "step 5");
+        Assert.DoesNotContain("Exception", s_out.ToString());
+
+        // The player's death puts the boss back as it was at the level start, every piece gone.
+        Run("send Boss/MainBlob ReverseMitosis", "wait 1.1", "send Boss/MainBlob Mitosis 4", "step 2", "send Boss/MainBlob Mitosis 2", "step 2");
+        Assert.Equal(2, boss.PieceList.Count);
+        Run("enter Player/MainBlob Base/Collider", "wait 1.2");
         Assert.Empty(boss.PieceList);
         Assert.Equal(10f, boss.MainBlob.GetSize());
 
         Run("send Boss/MainBlob SetFSMState Attack");
         Assert.Equal("Attack", boss.MainBlob.GetComponent<PlayMakerFSM>().LastEvent);
         AudioSource src = boss.AudioSrc;
+        Run("send Boss/MainBlob Mitosis 4", "step 2", "send Boss/MainBlob Mitosis 2", "wait 0.3",
+            "hit Boss/Pieces/SubMatter _Interactives/Crate", "hit Boss/Pieces/SubMatter _Interactives/Crate");
+        Assert.Equal(2, Go("_Interactives/Crate").transform.childCount);
         Run("enter Boss/MainBlob Spikes/Collider", "step 2");
+        Assert.Equal(0, Go("_Interactives/Crate").transform.childCount);
         Assert.Equal("BossDeath", src.LastPlayed.name);
         Assert.True(Get<Animation>("BossDoor/Door").isPlaying);
         Assert.Equal(1, PlayerPrefs.GetInt("Awards_5_Key"));
@@ -180,18 +191,22 @@ public class WorldTests : EngineTest
     [Fact]
     public void UtilitiesOpenSteamTestTheControllerAndKeepOneOuyaObject()
     {
+        // The controller test played on its own: each press logged, the stick read, the scene kept.
+        s_out = new StringWriter();
+        Host.Start("desktop", null, null, s_out, null, 42);
+        Run("pad U", "stick LX 0.5", "step", "pad O");
+        Assert.Equal(new[] { "U ButtonState:KeyDown", "U ButtonState:KeyUp", "O ButtonState:KeyDown", "O ButtonState:KeyUp" },
+            s_out.ToString().Split('\n').Where(l => l.Contains("Button:")).Select(l => l.Substring(l.IndexOf("BUTTON_") + 7).Trim()));
+        Assert.Contains("LX:0.33333334,LY:0", GUILayout.Drawn);
+        Assert.Equal(42, Application.loadedLevel);
+
         s_out = new StringWriter();
         Host.Start("desktop", null, null, s_out);
         GameObject ogo = Engine.FindRoot("OuyaGameObject");
         Run("click MenuRoot/MainMenu/5Store", "step 2", "click MenuRoot/StoreDisabled/Steam");
         Assert.Contains("opened URL: http://steamcommunity.com/", s_out.ToString());
 
-        Run("load 42", "step", "pad O", "stick LX 0.5", "step");
-        Assert.Contains("Player:player1 Button:BUTTON_O ButtonState:KeyDown", s_out.ToString());
-        Assert.Contains("Player:player1 Button:BUTTON_O ButtonState:KeyUp", s_out.ToString());
-        Assert.Contains(GUILayout.Drawn, l => l.Contains("LX:0.33"));
-
-        Run("load 0", "step");
+        Run("load 42", "step", "load 0", "step");
         Assert.Single(Engine.Roots, r => r.name == "OuyaGameObject");
         Assert.NotSame(ogo, Engine.FindRoot("OuyaGameObject"));
 
