@@ -469,8 +469,8 @@ public class PlayerMatter : MonoBehaviour
                     // the last one, so going back through an earlier checkpoint does not add
                     // coins.
                     if(checkpointId>currentId){
-                        if(GameLogic.Singleton.CollectableFound && !PlayerPrefs.HasKey(string.Format("Collectable_{0}",Application.loadedLevelName))){
-                            string collectableKey = string.Format("Collectable_{0}",Application.loadedLevelName);
+                        string collectableKey = string.Format("Collectable_{0}",Application.loadedLevelName);
+                        if(GameLogic.Singleton.CollectableFound && !PlayerPrefs.HasKey(collectableKey)){
                             PlayerPrefs.SetInt(collectableKey,1);
                             GameLogic.Singleton.IncrementCoinScore();
                         }
