@@ -19,8 +19,6 @@ public static class Host
     public static void Start(string device = "desktop", string joystick = null, string prefs = null, TextWriter output = null, string build = null, int scene = 0)
     {
         s_out = output ?? Console.Out;
-        // A previous run's objects go as at a quit, so their listeners leave the game's static events.
-        foreach (GameObject root in Engine.Roots.ToList()) Object.DestroyImmediate(root);
         Engine.Reset();
         OuyaSDK.Reset();
         MenuSystemHandler.OverrideJoystick = false;

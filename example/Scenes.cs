@@ -457,8 +457,8 @@ public static class Scenes
         UIPanel touch = Add<UIPanel>("GameHUD/TouchUI");
         UIJoystick move = Add<UIJoystick>("GameHUD/TouchUI/MoveThumbStick");
         UIJoystick aim = Add<UIJoystick>("GameHUD/TouchUI/AimThumbStick");
-        Button("GameHUD/TouchUI/Retract", "Retract").AddComponent<UIButtonMessage>().functionName = "OnRetractClick";
-        Button("GameHUD/TouchUI/ShotToggle", "Shot").AddComponent<UIButtonMessage>().functionName = "SetShotToggle";
+        Message(Button("GameHUD/TouchUI/Retract", "Retract"), null, "OnRetractClick");
+        Message(Button("GameHUD/TouchUI/ShotToggle", "Shot"), null, "SetShotToggle");
 
         // The player: entity, main blob, core (aim, influence, meter, eye, text) and the pieces' parent.
         Make("SpawnPoint").At(0f, 5f);

@@ -25,14 +25,6 @@ public class MenuTests : EngineTest
         foreach (string line in commands.Split('\n')) Host.Execute(line, m_out);
     }
 
-    static GameObject Go(string path)
-    {
-        int cut = path.IndexOf('/');
-        GameObject root = Engine.FindRoot(cut < 0 ? path : path.Substring(0, cut));
-        return cut < 0 ? root : root.transform.Find(path.Substring(cut + 1)).gameObject;
-    }
-
-    static T Get<T>(string path) where T : Component { return Go(path).GetComponent<T>(); }
     static string Text(string path) { return Get<UILabel>(path).text; }
     static string Sprite(string button) { return Get<UISprite>(button + "/Background").spriteName; }
     static MenuStates State { get { return MenuSystemHandler.Singleton.State; } }

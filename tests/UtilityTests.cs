@@ -3,15 +3,24 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts from a fresh engine: no objects, no scenes, no PlayerPrefs. The last test's objects go first
-// as at a quit (OnDestroy runs), so their listeners leave the game's static events.
+// Each test starts from a fresh engine: no objects, no scenes, no PlayerPrefs (the last test's objects go as at a
+// quit).
 public abstract class EngineTest
 {
     protected EngineTest()
     {
-        foreach (GameObject root in Engine.Roots) Object.DestroyImmediate(root);
         Engine.Reset();
     }
+
+    // An object by path from its root (null when there is none), and a component on it.
+    protected static GameObject Go(string path)
+    {
+        int cut = path.IndexOf('/');
+        GameObject root = Engine.FindRoot(cut < 0 ? path : path.Substring(0, cut));
+        return cut < 0 || root == null ? root : root.transform.Find(path.Substring(cut + 1))?.gameObject;
+    }
+
+    protected static T Get<T>(string path) where T : Component { return Go(path).GetComponent<T>(); }
 }
 
 public class UtilityTests : EngineTest

@@ -17,14 +17,6 @@ public class WorldTests : EngineTest
 
     static void Run(params string[] lines) { foreach (string l in lines) Host.Execute(l, s_out); }
 
-    static GameObject Go(string path)
-    {
-        int cut = path.IndexOf('/');
-        GameObject root = Engine.FindRoot(cut < 0 ? path : path.Substring(0, cut));
-        return cut < 0 || root == null ? root : root.transform.Find(path.Substring(cut + 1))?.gameObject;
-    }
-
-    static T Get<T>(string path) where T : Component { return Go(path).GetComponent<T>(); }
     static PlayerEntity Player { get { return GameLogic.Singleton.playerEntity; } }
     static string Mats(string path) { return string.Join(",", Get<Renderer>(path).sharedMaterials.Select(m => m.name)); }
 

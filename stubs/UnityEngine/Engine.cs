@@ -56,8 +56,11 @@ namespace UnityEngine
 
         public static bool Pacing { get; set; } = true;
 
+        // A fresh engine. The last run's objects go first as at a quit (OnDisable, OnDestroy), so their listeners
+        // leave the game's static events.
         public static void Reset()
         {
+            foreach (var r in Roots) DestroyNow(r);
             foreach (var g in objects) { g.destroyed = true; foreach (var c in g.comps) c.destroyed = true; }
             objects.Clear(); scenes.Clear(); destroys.Clear(); invokes.Clear(); pendingOps.Clear();
             building = 0; loading = inFrame = false; pendingLoad = null;
