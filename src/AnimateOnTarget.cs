@@ -29,7 +29,7 @@ public class AnimateOnTarget : MonoBehaviour {
         }
 		
 	}
-    void Destroy()
+    void OnDestroy()
     {
         LevelEvent.removeEventListener(new LevelEvent.LevelEventHandler(HandleLevelEvent));
     }
@@ -60,8 +60,8 @@ public class AnimateOnTarget : MonoBehaviour {
 	                    {
 	                        anim.Rewind();
 	                        anim.Stop();
-	                        anim[anim.clip.name].time = 0.0f;
-	                        // Speed -1 from time 0 plays the clip in reverse, undoing its forward
+	                        anim[anim.clip.name].time = anim[anim.clip.name].length;
+	                        // Speed -1 from the clip's end plays it in reverse, undoing its forward
 	                        // play.
 	                        anim[anim.clip.name].speed = -1.0f;
 	                        anim.Play(anim.clip.name);

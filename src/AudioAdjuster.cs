@@ -27,10 +27,10 @@ public class AudioAdjuster : MonoBehaviour {
 				AudioListener.volume = volume;
 				break;
 			case AudioEvent.EventType.SFX:
-			case AudioEvent.EventType.MUSIC:
-				// SFX and MUSIC both scale this source; volume is a 0..1 fraction of MaxVolume.
+				// SFX scales this source; volume is a 0..1 fraction of MaxVolume.
 				m_source.volume = Mathf.Lerp(0.0f,MaxVolume,volume);
 				break;
+			case AudioEvent.EventType.MUSIC:
 			default:
 				break;
 		}

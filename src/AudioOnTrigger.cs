@@ -12,7 +12,7 @@ public class AudioOnTrigger : MonoBehaviour {
 	void Start() {
 		LevelEvent.addEventListener(new LevelEvent.LevelEventHandler(HandleLevelEvent));
 	}
-	void Destroy()
+	void OnDestroy()
 	{
 		LevelEvent.removeEventListener(new LevelEvent.LevelEventHandler(HandleLevelEvent));
 	}

@@ -99,10 +99,10 @@ public class AwardHandler : MonoBehaviour {
         {
 
             Award currentAward = FindAwardById(id);
-            if (null != currentAward) m_AwardQueue.Add(currentAward);
+            if (null != currentAward && !m_AwardQueue.Contains(currentAward)) m_AwardQueue.Add(currentAward);
         }
     }
-    void Destroy()
+    void OnDestroy()
     {
         AwardEvent.removeEventListener(new AwardEvent.AwardEventHandler(HandleAwardEvent));
     }

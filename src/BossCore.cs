@@ -150,8 +150,8 @@ public class BossCore : MonoBehaviour
     void OnTriggerStay(Collider other)
     {
         BossMatter mainBlob = BossEntity.Singleton.MainBlob;
-        // Compares a BossMatter with a Collider.
-        if (mainBlob == other)
+        // The main blob's own influence field is skipped.
+        if (mainBlob.InfluenceCollider == other.gameObject)
         {
             return;
         }
@@ -191,7 +191,7 @@ public class BossCore : MonoBehaviour
 
 						if (otherMatter.GetMatterState(BossMatter.MatterState.reversePolarity))
                     {
-							BossEntity.Singleton.MainBlob.rigidbody.AddForce(Vector3.up * RepelForce);
+							// The repel force was added above, so there is no pull.
                     }
                     else
                     {
@@ -222,9 +222,8 @@ public class BossCore : MonoBehaviour
                     {
                         grateBody.AddForce(vector * strengthCalc, ForceMode.VelocityChange);
                     }
+                    GameLogic.Singleton.CapVelocity(grateBody);
                 }
-                // Caps this core's own rigidbody, not grateBody.
-                GameLogic.Singleton.CapVelocity(rigidbody);
             }
         }
     }

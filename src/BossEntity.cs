@@ -398,7 +398,7 @@ public class BossEntity : MonoBehaviour
 				float targetDiff = targetAmount - GetMinSize();
 				// The piece spawns one blob size away along the aim direction, clear of the main
 				// blob.
-				BossMatter m = Create(startPosition + (aimDirection.normalized * MainBlob.GetSize()),Quaternion.identity, amount, "SubMatter");
+				BossMatter m = Create(startPosition + (aimDirection.normalized * MainBlob.GetSize()),Quaternion.identity, MainBlob.GetSize() - targetAmount, "SubMatter");
 				AddPiece(m);
 				m.Move(aimDirection.normalized);
 				

@@ -230,7 +230,7 @@ private void UpdateScale()
     {
         // Reparenting keeps world position, so the main blob does not jump when it leaves a
         // platform.
-        if (other.gameObject.tag == "Platform" && null != BossEntity.Singleton.MainBlob.rigidbody)
+        if (other.gameObject.tag == "Platform" && name.Equals("MainBlob") && null != BossEntity.Singleton.MainBlob.rigidbody)
         {
             Vector3 position = BossEntity.Singleton.MainBlob.transform.position;
             BossEntity.Singleton.MainBlob.transform.parent = m_oldParent;
@@ -240,7 +240,7 @@ private void UpdateScale()
 
     void OnCollisionEnter(Collision other)
     {
-        if (other.gameObject.tag == "Platform" && null != BossEntity.Singleton.MainBlob.rigidbody)
+        if (other.gameObject.tag == "Platform" && name.Equals("MainBlob") && null != BossEntity.Singleton.MainBlob.rigidbody)
         {
             Vector3 position = BossEntity.Singleton.MainBlob.transform.position;
             // The main blob rides a platform by becoming its child; its world position is restored
@@ -322,8 +322,9 @@ private void UpdateScale()
                 // Only one BouncePin is added per piece, however many bounce hits there are.
                 if (null == transform.FindChild("BouncePin"))
                 {
-                    GameObject pin = new GameObject();
-                    pin = (GameObject)Instantiate(pin);
+                    GameObject template = new GameObject();
+                    GameObject pin = (GameObject)Instantiate(template);
+                    Destroy(template);
                     pin.name = "BouncePin";
                     pin.transform.parent = transform;
                     pin.transform.localPosition = Vector3.zero;
@@ -505,7 +506,7 @@ private void UpdateScale()
         else
         {
             // polarity opposition
-            if (other.gameObject.layer.Equals(LayerMask.NameToLayer("ReversePolarity")))
+            if (other.gameObject.layer.Equals(LayerMask.NameToLayer("ReversePolarity")) && !GetMatterState(MatterState.reversePolarity))
             {
                 SetMatterState(MatterState.reversePolarity, true);
 

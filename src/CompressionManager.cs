@@ -35,9 +35,10 @@ public class CompressionManager {
 				using (BZip2InputStream unzipper = new BZip2InputStream(stream)) 
 				{
 					buffer = new byte[count];
-					// A single Read may return fewer bytes than asked, leaving a zero tail in the
-					// array.
-					unzipper.Read(buffer, 0, buffer.Length);
+					// A single Read may return fewer bytes than asked, so reading goes on until the
+					// array is full or the stream ends.
+					int read = 0, n;
+					while (read < buffer.Length && (n = unzipper.Read(buffer, read, buffer.Length - read)) > 0) read += n;
 				}
 			}
 			

@@ -179,7 +179,8 @@ public class FollowAudioListener : MonoBehaviour {
     	Debug.Log(m_currentChapter);
     	List<ChapterAudio> playlist = GetPlaylistByChapter(m_currentChapter);
     	// An unknown or null clip gives index -1, so playback wraps to the first chapter track; an
-    	// empty chapter list divides by zero.
+    	// empty chapter list keeps the current clip.
+    	if (playlist.Count == 0) return MusicAudioSource.clip;
     	int index = (playlist.FindIndex(delegate(ChapterAudio ca) { return ca.clip == MusicAudioSource.clip; } ) + 1 ) % GetPlayListCount(m_currentChapter);
   		return(playlist[index].clip);
     }

@@ -5,14 +5,11 @@ public class ForceScale : MonoBehaviour {
 	public float y;
 	
 	/// <summary>
-	/// The scale is rewritten only when both x and y differ from their targets; z is always reset
-	/// to 1.
+	/// The scale is rewritten when x or y differs from its target; z is always reset to 1.
 	/// </summary>
 	void Update() {
-		if(transform.localScale.x != x) {
-			if(transform.localScale.y != y) {
-				transform.localScale = new Vector3(x,y,1);
-			}
+		if(transform.localScale.x != x || transform.localScale.y != y) {
+			transform.localScale = new Vector3(x,y,1);
 		}
 	}
 }

@@ -54,7 +54,7 @@ public class GameHUD : MonoBehaviour
         MenuSystemEvent.menuEvent(MenuSystemEvent.MenuStates.PAUSE);
     }
 
-	private void Destroy()
+	private void OnDestroy()
 	{
 		LevelEvent.removeEventListener(HandleLevelEvent);
 	}

@@ -1134,9 +1134,8 @@ public class GameLogic : MonoBehaviour, IPauseListener, IResumeListener
             // Respawn puts each recorded interactive back at its start position and stops
             // animations that were not playing at level start, so puzzles reset with the player.
             case LevelEvent.LevelState.CHECKPOINT_RESPAWN:
-                // This shows the collectable again even if it was already found;
-                // RestoreLastCheckpoint checks CollectableFound before doing the same.
-                if( null != Singleton.Collectable )
+                // The collectable shows again only if it is not found, as in RestoreLastCheckpoint.
+                if( null != Singleton.Collectable && false == Singleton.CollectableFound )
                 {
                     Singleton.Collectable.SetActiveRecursively( true );
                 }

@@ -221,6 +221,7 @@ public class MenuSystemHandler : MonoBehaviour
 		JoystickDetectedPanel.gameObject.SetActiveRecursively(false);
 		LevelCompletePanel.gameObject.SetActiveRecursively(false);
 		StoreDisabledPanel.gameObject.SetActiveRecursively(false);
+		EndGamePanel.gameObject.SetActiveRecursively(false);
 	}
 
 	void OnDestroy()

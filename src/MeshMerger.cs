@@ -38,14 +38,14 @@ void Start () {
         }
 
         Vector3[] vertices = new Vector3[numVertices];
-        Vector3[] normals  = new Vector3[numNormals];
+        Vector3[] normals  = new Vector3[numVertices];
         Transform[] bones = new Transform[meshFilters.Length];
 
         Matrix4x4[] bindPoses = new  Matrix4x4[meshFilters.Length];
         BoneWeight[] boneWeights = new BoneWeight[numVertices];
 
         int[] ind = new int[numIndices];
-        Vector2[] uvs = new Vector2[numUVs];
+        Vector2[] uvs = new Vector2[numVertices];
 
         int ind_offset = 0;
         int n_offset = 0;
@@ -79,6 +79,9 @@ void Start () {
             foreach( Vector2 uv in meshFilter.mesh.uv) {
                 uvs[uv_offset++] = uv;
             }
+            // A mesh without normals or UVs leaves zeros in their place, so the next mesh's line up
+            // with its vertices.
+            n_offset = uv_offset = ind_offset;
             
             bone_offset += 1;
 
@@ -97,6 +100,8 @@ void Start () {
         mesh.triangles = ind;
         mesh.bindposes = bindPoses;
 
+        // An object holds one renderer, so a mesh renderer on this object itself gives way.
+        if (renderer) DestroyImmediate(renderer);
         SkinnedMeshRenderer meshRenderer = (SkinnedMeshRenderer) base.gameObject.AddComponent(typeof(SkinnedMeshRenderer));
         meshRenderer.sharedMesh = mesh;
         meshRenderer.bones = bones;

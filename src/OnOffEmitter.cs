@@ -136,14 +136,14 @@ public class OnOffEmitter : MonoBehaviour
 
     IEnumerator BatteryTick()
     {
-        // Each tick adds its wait time to m_batteryLife, so ten ticks reach the 10 cap only when
-        // RangeOff is 10; the slider itself gains 0.1 per tick.
+        // Each tick adds its wait time to m_batteryLife, so ten ticks reach the RangeOff cap; the
+        // slider itself gains 0.1 per tick.
         m_batteryLife += m_batteryRangeOn;
         BatteryLight.sliderValue += 0.1f;
 
         yield return new WaitForSeconds(m_batteryRangeOn);
 
-        if (m_batteryLife >= 10)
+        if (m_batteryLife >= RangeOff)
         {
             m_batteryTickOn = false;
         }

@@ -111,10 +111,10 @@ public class OptionsPanel : BasePanel
 	            m_popup.items.Add(name);
 	            m_resolutions.Add(element);
 	        }
-	        // If the current screen size matches no listed resolution, Find returns null and the
-	        // label assignment throws.
+	        // If the current screen size matches no listed resolution, the label keeps its text.
 	        CustomResolutionElement current = m_resolutions.Find(r => r.width == Screen.width && r.height == Screen.height);
-	        m_popup.GetComponentInChildren<UILabel>().text = current.name;			
+	        if (null != current)
+	            m_popup.GetComponentInChildren<UILabel>().text = current.name;			
 		}
     }
 
@@ -511,12 +511,12 @@ public class OptionsPanel : BasePanel
 
     /// <summary>
     /// The SFX volume is capped at the master volume. It is cached, and the audio event is raised
-    /// only when the slider value actually changes.
+    /// only when the value differs from the cached one or the slider must be pulled to the cap.
     /// </summary>
     public void OnSFXSliderChange(float value)
     {
         value = Mathf.Min(value,m_masterSlider);
-        if (value != SFXSlider.sliderValue)
+        if (value != m_sfxSlider || value != SFXSlider.sliderValue)
         {
             m_sfxSlider = value;
             SFXSlider.sliderValue = value;
@@ -526,7 +526,7 @@ public class OptionsPanel : BasePanel
     public void OnMusicSliderChange(float value)
     {
         value = Mathf.Min(value, m_masterSlider);
-        if (value != MusicSlider.sliderValue)
+        if (value != m_musicSlider || value != MusicSlider.sliderValue)
         {
             m_musicSlider = value;
             MusicSlider.sliderValue = value;

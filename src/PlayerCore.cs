@@ -182,13 +182,13 @@ public class PlayerCore : MonoBehaviour
     private void OnTriggerExit(Collider other)
     {
         PlayerMatter playerMatter = GameLogic.Singleton.playerEntity.MainBlob;
-        if (playerMatter == other)
+        if (playerMatter.InfluenceCollider != other.gameObject)
         {
             if (other.gameObject.layer.Equals(LayerMask.NameToLayer("InfluenceCollider")))
             {
                 PlayerMatter otherMatter = other.gameObject.transform.parent.gameObject
                     .GetComponent<PlayerMatter>();
-                otherMatter.transform.parent = null;
+                if ((bool)otherMatter) otherMatter.transform.parent = null;
             }
         }
     }
@@ -222,7 +222,7 @@ public class PlayerCore : MonoBehaviour
             playerMatter = GameLogic.Singleton.playerEntity.MainBlob;
         }
 
-        if (playerMatter == other)
+        if ((bool)playerMatter && playerMatter.InfluenceCollider == other.gameObject)
         {
             return;
         }
@@ -258,7 +258,7 @@ public class PlayerCore : MonoBehaviour
                     Vector3 toOther = other.transform.position - transform.position;
                     if ((bool)otherMatter && otherMatter.GetMatterState(PlayerMatter.MatterState.reversePolarity))
                     {
-                        GameLogic.Singleton.playerEntity.MainBlob.rigidbody.AddForce(Vector3.up * RepelForce);
+                        // The repel force was added above, so there is no pull.
                     }
                     else
                     {
@@ -290,9 +290,9 @@ public class PlayerCore : MonoBehaviour
                     {
                         mainRigidbody.AddForce(fromOther * pushStrength, ForceMode.VelocityChange);
                     }
-                }
 
-                GameLogic.Singleton.CapVelocity(rigidbody);
+                    GameLogic.Singleton.CapVelocity(mainRigidbody);
+                }
             }
         }
     }

@@ -328,12 +328,11 @@ public class PlayerEntity : MonoBehaviour
         GameLogic.Singleton.MitosisShotCount++;
         PlayerMatter playerMatter = Create(
             startPosition + aimDirection.normalized * MainBlob.GetSize(),
-            Quaternion.identity, amount, "SubMatter");
+            Quaternion.identity, Mathf.Min(amount, MainBlob.GetSize() - GetMinSize()), "SubMatter");
         GameLogic.Singleton.AddPiece(playerMatter);
         playerMatter.Move(aimDirection.normalized);
         float remainingSize = MainBlob.GetSize() - amount;
-        // The clamp means a shot can create more matter than the blob lost when amount exceeds the
-        // matter above MinSize.
+        // The piece takes at most the matter above MinSize, so a shot creates no matter.
         remainingSize = Mathf.Max(remainingSize, GetMinSize());
         MainBlob.SetSize(remainingSize);
         float matterAmount = remainingSize - GetMinSize();

@@ -246,8 +246,9 @@ public class PlayerMatter : MonoBehaviour
                 }
                 else if(null == transform.FindChild("BouncePin"))
                 {
-                    GameObject anchor = new GameObject();
-                    anchor = (GameObject)Instantiate(anchor);
+                    GameObject template = new GameObject();
+                    GameObject anchor = (GameObject)Instantiate(template);
+                    Destroy(template);
                     anchor.name = "BouncePin";
                     anchor.transform.parent = transform;
                     anchor.transform.localPosition = Vector3.zero;
@@ -476,14 +477,16 @@ public class PlayerMatter : MonoBehaviour
                         }
                     }
 
-                    GameLogic.Singleton.playerEntity.SetCheckpoint(checkpointId);
-                    LevelEvent.levelEvent(string.Empty, 0, LevelEvent.LevelState.CHECKPOINT_PASS);
+                    if(checkpointId != currentId){
+                        GameLogic.Singleton.playerEntity.SetCheckpoint(checkpointId);
+                        LevelEvent.levelEvent(string.Empty, 0, LevelEvent.LevelState.CHECKPOINT_PASS);
+                    }
                 }
             }
         }
         else
         {
-            if(other.gameObject.layer.Equals(LayerMask.NameToLayer("ReversePolarity"))){
+            if(other.gameObject.layer.Equals(LayerMask.NameToLayer("ReversePolarity")) && !GetMatterState(MatterState.reversePolarity)){
                 SetMatterState(MatterState.reversePolarity, true);
 
                 {

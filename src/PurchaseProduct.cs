@@ -80,7 +80,8 @@ public class PurchaseProduct : MonoBehaviour, OuyaSDK.IPauseListener, OuyaSDK.IR
 	public void OnPurchase()
 	{
 		// This needs the product list to have arrived; m_products stays null until
-		// OuyaGetProductsOnSuccess runs.
+		// OuyaGetProductsOnSuccess runs, and until then nothing is requested.
+		if (null == m_products) return;
 		OuyaSDK.Product product = m_products.Find( p => p.identifier == "Gravi_Unlock_Demo" ); 
 		OuyaSDK.requestPurchase(new OuyaSDK.Purchasable(product.getIdentifier()));
 	}

@@ -6,9 +6,11 @@ public class TestController : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-        // The listener is added and never removed, so it stays registered after this object is
-        // destroyed.
         OuyaInputManager.OuyaButtonEvent.addButtonEventListener(HandleButtonEvents);
+	}
+
+	void OnDestroy () {
+        OuyaInputManager.OuyaButtonEvent.removeButtonEventListener(HandleButtonEvents);
 	}
 
     private void HandleButtonEvents(OuyaSDK.OuyaPlayer player, OuyaSDK.KeyEnum button, OuyaSDK.InputAction buttonState)

@@ -179,6 +179,11 @@ public class MenuTests : EngineTest
         Assert.Equal(0, PlayerPrefs.GetInt("Fullscreen"));
         Assert.Equal((1024, 768), (SYRINIAScreen.Width, SYRINIAScreen.Height));
         Assert.Equal(768, Get<UIRoot>("MenuRoot").manualHeight);
+        // A window size that is not listed leaves the label as it was.
+        Screen.SetResolution(1000, 700, false);
+        Run("pad A\nclick " + Main + "3Options");
+        Assert.DoesNotContain("Exception", m_out.ToString());
+        Assert.Equal("1024 x 768", Text(Options + "VideoControls/ResolutionPopup/Label"));
     }
 
     [Fact]
@@ -196,8 +201,11 @@ public class MenuTests : EngineTest
         Assert.Equal(1f, Get<UISlider>(Options + "AudioControls/Master").sliderValue);
         Run("drag " + Options + "AudioControls/SFX -100 0\nrelease " + Options + "AudioControls/SFX");
         Assert.Equal(0.2f, Get<AudioSource>("MenuRoot").volume, 3);
+        Run("drag " + Options + "AudioControls/Music -60 0");
+        Assert.Equal(0.02f, Get<AudioSource>("Music").volume, 3);
+        Assert.Equal(0.2f, Get<AudioSource>("MenuRoot").volume, 3);
         Run("click " + Options + "AudioControls/Apply");
-        Assert.Equal(new[] { 1f, 0.2f, 0.7f }, new[] { "Master", "SFX", "Music" }.Select(k => (float)System.Math.Round(PlayerPrefs.GetFloat("Audio_" + k), 3)));
+        Assert.Equal(new[] { 1f, 0.2f, 0.4f }, new[] { "Master", "SFX", "Music" }.Select(k => (float)System.Math.Round(PlayerPrefs.GetFloat("Audio_" + k), 3)));
         Run("pad RB");
         Assert.Equal(new[] { true, false, false }, new[] { "Desktop", "Controller", "Touch" }.Select(p => Go(Options + "Input/" + p).active));
     }
@@ -262,7 +270,8 @@ public class MenuTests : EngineTest
     public void StoreShowsThePriceAndEveryPurchaseIsUnpaidElsewhereDisabledOrDemoLevelsEndThere()
     {
         Start("ouya");
-        Run("click " + Main + "5Store\nstep");
+        Run("click " + Main + "5Store\nclick MenuRoot/Store/Buy\nstep");
+        Assert.DoesNotContain("Exception", m_out.ToString());
         Assert.Equal("Unlock for $2.99", Text("MenuRoot/Store/Buy/Label"));
         Run("click MenuRoot/Store/Buy\npad O");
         Assert.Equal(2, m_out.ToString().Split("Store: purchase of Gravi_Unlock_Demo not paid").Length - 1);
@@ -285,7 +294,9 @@ public class MenuTests : EngineTest
         Finish(41);
         Assert.Equal(MenuStates.ENDGAME, State);
         Assert.True(Go("MenuRoot/EndGame").active);
-        Run("click MenuRoot/EndGame/Menu\nstep");
+        Run("click MenuRoot/EndGame/Menu");
+        Assert.False(Go("MenuRoot/EndGame").active);
+        Run("step");
         Assert.Equal(1, Application.loadedLevel);
         Assert.Single(Engine.Roots, r => r.name == "MenuRoot");
         Assert.Equal(MenuStates.MAIN, State);

@@ -63,6 +63,9 @@ public class PlayTests : EngineTest, IDisposable
         Engine.Step(2);
         Assert.Equal("Level: 4", Text("GameHUD/LevelLabel"));
         Assert.Equal(2, PlayerPrefs.GetInt("CurrentLevel"));
+        // The first level's HUD, now gone, no longer listens.
+        Delegate listeners = (Delegate)typeof(LevelEvent).GetField("LevelEvents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        Assert.Single(listeners.GetInvocationList(), d => d.Target is GameHUD);
     }
 
     [Fact]
@@ -147,6 +150,11 @@ public class PlayTests : EngineTest, IDisposable
         Assert.Equal(3, P.PieceList.Count);
         Assert.Equal(2f, P.MainBlob.GetSize());
         Assert.Equal("Out of ammo!", P.EntityText.text);
+        // A shot bigger than the spare matter takes only the spare.
+        P.MainBlob.SetSize(3f);
+        Run("wait 0.12", "mousebutton 1");
+        Assert.Equal(1f, P.PieceList.Last().GetSize());
+        Assert.Equal(2f, P.MainBlob.GetSize());
     }
 
     [Fact]
@@ -185,6 +193,9 @@ public class PlayTests : EngineTest, IDisposable
         Rigidbody crate = GameObject.Find("_Interactives/Crate").rigidbody;
         Assert.DoesNotContain("Exception", Run("stay _Interactives/Crate/SubMatter/InfluenceCollider Player/Core"));
         Assert.NotEqual(Vector3.zero, crate.velocity);
+        Assert.True(crate.velocity.magnitude <= P.MaxSpeed + 0.01f);
+        Run("exit _Interactives/Crate/SubMatter/InfluenceCollider Player/Core");
+        Assert.NotNull(Engine.FindRoot("SubMatter"));
 
         Run("wait 0.12", "mousebutton 1", "step 25", "hit Player/Pieces/SubMatter Wall",
             "mousebutton 1", "step 25", "hit Player/Pieces/SubMatter#2 Wall", "step",
@@ -195,7 +206,7 @@ public class PlayTests : EngineTest, IDisposable
 
         Run("hit Player/Pieces/SubMatter BounceWall", "enter Player/MainBlob Player/Pieces/SubMatter/BouncePin", "step");
         Assert.Equal(6f, P.MainBlob.GetSize());
-        Run("hit _Interactives/Crate/SubMatter NonStick");
+        Run("hit SubMatter NonStick");
         Assert.True(P.PieceList.Single().GetMatterState(PlayerMatter.MatterState.reverseMitosis));
     }
 

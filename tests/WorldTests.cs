@@ -33,7 +33,8 @@ public class WorldTests : EngineTest
         Run("exit Player/MainBlob Slippery", "wait 0.6");
         Assert.Equal(3.5f, Player.Deceleration);
 
-        Run("mouse 1000 360", "mousebutton 0", "enter Player/Pieces/SubMatter ReversePolarity", "step 5");
+        Run("mouse 1000 360", "mousebutton 0", "enter Player/Pieces/SubMatter ReversePolarity", "stay Player/Pieces/SubMatter ReversePolarity", "step 5");
+        Assert.Equal(1, Go("Player/Pieces/SubMatter/InfluenceCollider").transform.childCount);
         Vector3 piece = Go("Player/Pieces/SubMatter").transform.position;
         Run("step 5");
         Assert.True(Go("Player/Pieces/SubMatter").transform.position.x > piece.x + 10f);
@@ -57,6 +58,9 @@ public class WorldTests : EngineTest
 
         Assert.True(Go("Grinder/Blades").transform.rotation.eulerAngles.y > 0f);
         Assert.Equal(new Vector3(2f, 3f, 1f), Go("Sign").transform.localScale);
+        Go("Sign").transform.localScale = new Vector3(2f, 1f, 1f);
+        Run("step");
+        Assert.Equal(new Vector3(2f, 3f, 1f), Go("Sign").transform.localScale);
     }
 
     [Fact]
@@ -76,6 +80,7 @@ public class WorldTests : EngineTest
         // the collectable saved at Checkpoint1 stays hidden.
         Run("enter Player/MainBlob Spikes/Collider", "wait 1.2");
         Assert.Equal(-1f, Get<Animation>("_Interactives/Door")["DoorOpen"].speed);
+        Assert.True(Get<Animation>("_Interactives/Door").isPlaying);
         Assert.Equal("switchTrimLighting", Mats("Trail/Straight/Mesh"));
         Assert.False(Go("Collectable").active);
 
@@ -135,6 +140,15 @@ public class WorldTests : EngineTest
         Run("send Boss/MainBlob ReverseMitosis", "wait 1.1");
         Assert.Empty(boss.PieceList);
         Assert.Equal(10f, boss.MainBlob.GetSize());
+
+        // A piece on a platform leaves the main blob where it is; one staying in a reverse-polarity field gets one
+        // field effect.
+        Run("send Boss/MainBlob Mitosis 4", "step 2", "hit Boss/Pieces/SubMatter _Interactives/Platform");
+        Assert.Equal(Go("Boss").transform, boss.MainBlob.transform.parent);
+        int effects = Go("Boss/Pieces/SubMatter/InfluenceCollider").transform.childCount;
+        Run("enter Boss/Pieces/SubMatter ReversePolarity", "stay Boss/Pieces/SubMatter ReversePolarity");
+        Assert.Equal(effects + 1, Go("Boss/Pieces/SubMatter/InfluenceCollider").transform.childCount);
+        Run("send Boss/MainBlob ReverseMitosis", "wait 1.1");
 
         // A piece stuck on a moveable object meets the boss's core, which has a body to cap.
         Run("send Boss/MainBlob Mitosis 4", "wait 0.3", "hit Boss/Pieces/SubMatter _Interactives/Crate", "step 10",
@@ -285,6 +299,13 @@ public class WorldTests : EngineTest
         Assert.Equal(new[] { 0, 0, 0, 0, 1, 1, 1, 1 }, merged.boneWeights.Select(w => w.boneIndex0));
         Assert.False(Get<Renderer>("Machine/PartA").enabled);
         Assert.False(Get<Renderer>("Machine/PartB").enabled);
+
+        GameObject box = new GameObject("Box");
+        box.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[3], triangles = new[] { 0, 1, 2 } };
+        box.AddComponent<MeshRenderer>().sharedMaterial = new Material { name = "Steel" };
+        box.AddComponent<MeshMerger>().meshFilters = new MeshFilter[0];
+        Run("step");
+        Assert.StartsWith("Steel", box.GetComponent<SkinnedMeshRenderer>().sharedMaterial.name);
     }
 
     [Fact]

@@ -1,5 +1,5 @@
-// Stand-in for NGUI's UISlider (not NGUI): sliderValue in 0..1, dragged across its width; a new value is sent
-// to eventReceiver's functionName before the slider holds it, so the receiver sees the old one in sliderValue.
+// Stand-in for NGUI's UISlider (not NGUI): sliderValue in 0..1, dragged across its width; the slider holds a new
+// value, then sends it to eventReceiver's functionName.
 using UnityEngine;
 
 public class UISlider : MonoBehaviour
@@ -10,7 +10,6 @@ public class UISlider : MonoBehaviour
     public Vector2 fullSize = new Vector2(200f, 20f);
 
     float mValue = 1f;
-    bool mTelling, mSetWhileTelling;
 
     public float sliderValue
     {
@@ -18,18 +17,10 @@ public class UISlider : MonoBehaviour
         set
         {
             float v = value < 0f ? 0f : value > 1f ? 1f : value;
-            // A receiver that sets the value while being told holds it there.
-            if (mTelling) { mValue = v; mSetWhileTelling = true; return; }
             if (v == mValue) return;
-            mTelling = true;
-            mSetWhileTelling = false;
-            try
-            {
-                if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
-                    eventReceiver.SendMessage(functionName, v, SendMessageOptions.DontRequireReceiver);
-            }
-            finally { mTelling = false; }
-            if (!mSetWhileTelling) mValue = v;
+            mValue = v;
+            if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+                eventReceiver.SendMessage(functionName, v, SendMessageOptions.DontRequireReceiver);
         }
     }
 
