@@ -79,8 +79,8 @@ void Start () {
             foreach( Vector2 uv in meshFilter.mesh.uv) {
                 uvs[uv_offset++] = uv;
             }
-            // A mesh without normals or UVs leaves zeros in their place, so the next mesh's line up
-            // with its vertices.
+            // A mesh without normals or UVs leaves zeros in their place, so the next mesh's normals
+            // and UVs line up with its vertices.
             n_offset = uv_offset = ind_offset;
             
             bone_offset += 1;
