@@ -189,11 +189,8 @@ public class BossCore : MonoBehaviour
                     Vector3 grate = (other.transform.position - transform.position);
 				
 
-						if (otherMatter.GetMatterState(BossMatter.MatterState.reversePolarity))
-                    {
-							// The repel force was added above, so there is no pull.
-                    }
-                    else
+						// A reverse-polarity piece's repel force was added above, so it does not pull.
+						if (!otherMatter.GetMatterState(BossMatter.MatterState.reversePolarity))
                     {
                         BossEntity.Singleton.MainBlob.rigidbody.AddForce(grate * powerFieldCalc * 25);
                     }

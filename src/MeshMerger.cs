@@ -21,15 +21,11 @@ void Start () {
         }
 
         int numVertices = 0;
-        int numNormals = 0;
         int numIndices = 0;
-        int numUVs = 0;
 
         foreach ( MeshFilter meshFilter in meshFilters ) {
             numVertices += meshFilter.mesh.vertices.Length;
-            numNormals += meshFilter.mesh.normals.Length;
             numIndices += meshFilter.mesh.triangles.Length;
-            numUVs += meshFilter.mesh.uv.Length;
             // When no material is assigned, the first filter's material is used for the whole
             // merged mesh.
             if( material == null) {

@@ -256,11 +256,8 @@ public class PlayerCore : MonoBehaviour
                     // Example: distance 20, size 5 gives 2, times 25 and the offset vector.
                     float pullStrength = distance * size * 0.02f;
                     Vector3 toOther = other.transform.position - transform.position;
-                    if ((bool)otherMatter && otherMatter.GetMatterState(PlayerMatter.MatterState.reversePolarity))
-                    {
-                        // The repel force was added above, so there is no pull.
-                    }
-                    else
+                    // A reverse-polarity piece's repel force was added above, so it does not pull.
+                    if (!((bool)otherMatter && otherMatter.GetMatterState(PlayerMatter.MatterState.reversePolarity)))
                     {
                         GameLogic.Singleton.playerEntity.MainBlob.rigidbody.AddForce(toOther * pullStrength * 25f);
                     }
